@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Xunit;
+
+// Programs that look for other processes by name must not see another test's.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Suite.Tests
+{
+    /// <summary>
+    /// One test's machine: its own HOME (Mono's registry), event-log folder and stand-in state folder,
+    /// and the programs of out/ started in it as their users start them.
+    /// </summary>
+    public sealed class Machine : IDisposable
+    {
+        public static readonly string Out = Path.Combine(FindRoot(), "out");
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "suite-test-" + Guid.NewGuid().ToString("N"));
+        readonly List<Process> started = new List<Process>();
+
+        public Machine() { Directory.CreateDirectory(Dir); }
+
+        static string FindRoot()
+        {
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Suite.sln"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            return dir;
+        }
+
+        string RegistryFile(string key)
+        {
+            return Path.Combine(Dir, ".mono/registry/CurrentUser", key.ToLowerInvariant().Replace('\\', '/'), "values.xml");
+        }
+
+        /// <summary>Sets a string value under HKCU\key, as Mono keeps it.</summary>
+        public void SetRegistry(string key, string name, string value)
+        {
+            var file = RegistryFile(key);
+            var values = File.Exists(file) ? XElement.Load(file) : new XElement("values");
+            values.Elements().Where(v => (string)v.Attribute("name") == name).Remove();
+            values.Add(new XElement("value", new XAttribute("name", name), new XAttribute("type", "string"), value));
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            values.Save(file);
+        }
+
+        public string GetRegistry(string key, string name)
+        {
+            var file = RegistryFile(key);
+            if (!File.Exists(file)) return null;
+            return XElement.Load(file).Elements().Where(v => (string)v.Attribute("name") == name).Select(v => v.Value).FirstOrDefault();
+        }
+
+        /// <summary>The messages of an event log, oldest first.</summary>
+        public List<string> Log(string log)
+        {
+            var dir = Path.Combine(Dir, "log", log);
+            if (!Directory.Exists(dir)) return new List<string>();
+            return Directory.GetFiles(dir, "*.log")
+                .OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f)))
+                .Select(f => File.ReadAllText(f))
+                .Select(t => t.Substring(t.IndexOf('\n', t.IndexOf("ReplacementStrings:")) + 1).TrimEnd('\0', '\n', ' '))
+                .ToList();
+        }
+
+        public string State(string file)
+        {
+            var path = Path.Combine(Dir, file);
+            return File.Exists(path) ? File.ReadAllText(path) : "";
+        }
+
+        public void SetState(string file, string text) { File.WriteAllText(Path.Combine(Dir, file), text); }
+
+        /// <summary>Starts a process named <paramref name="name"/> that lives for a minute.</summary>
+        public Process Fake(string name)
+        {
+            var path = Path.Combine(Dir, name);
+            File.Copy("/bin/sleep", path, true);
+            return Track(Process.Start(new ProcessStartInfo(path, "60") { UseShellExecute = false }));
+        }
+
+        /// <summary>Starts out/<paramref name="exe"/> under Mono from out/, in this machine's environment.</summary>
+        public Process Start(string exe, string args)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(Out, exe) + "\" " + args)
+            {
+                UseShellExecute = false,
+                WorkingDirectory = Out,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            info.EnvironmentVariables["HOME"] = Dir;
+            info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Dir, "log");
+            info.EnvironmentVariables["STUB_STATE"] = Dir;
+            var process = Track(Process.Start(info));
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        /// <summary>Runs out/<paramref name="exe"/> to its end and returns its exit code.</summary>
+        public int Run(string exe, string args)
+        {
+            var process = Start(exe, args);
+            Assert.True(process.WaitForExit(30000), exe + " " + args + " did not end");
+            return process.ExitCode;
+        }
+
+        Process Track(Process process) { started.Add(process); return process; }
+
+        /// <summary>Waits until <paramref name="condition"/> holds, or fails after <paramref name="seconds"/>.</summary>
+        public static void Until(Func<bool> condition, int seconds, string what)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting for " + what);
+                Thread.Sleep(100);
+            }
+        }
+
+        public void Kill(Process process)
+        {
+            if (!process.HasExited) process.Kill();
+            process.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in started) try { Kill(process); } catch (InvalidOperationException) { }
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+}
