@@ -13,7 +13,6 @@ using Microsoft.Win32;
 using System.Diagnostics;
 using System.IO;
 using System.Management;
-using KeyHandlerDLL;
 using System.ServiceProcess;
 
 
@@ -369,9 +368,9 @@ namespace GPUOC_APP
                     {
                         Arc_freq_Temp.EndAngle = 127;
                     }
-                    else if (Arc_freq_Temp.EndAngle > 127)
+                    else if (Arc_freq_Temp.EndAngle < -127)
                     {
-                        Arc_freq_Temp.EndAngle = 127;
+                        Arc_freq_Temp.EndAngle = -127;
                     }
                     Update_Temp_ui_color((int)Arc_freq_Temp.EndAngle);
                 }
