@@ -11,7 +11,7 @@ namespace MobileBroadbandFix
     /// manager, and disables and re-enables any that is not running. Every probe walks the full
     /// device list, so the run time grows with the number of devices on the system.
     /// </summary>
-    internal static class Program
+    internal static partial class Program
     {
         /// <summary>
         /// Managed mirror of SetupAPI's device info record. The field order and sequential layout
