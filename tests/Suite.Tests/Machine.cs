@@ -21,6 +21,7 @@ namespace Suite.Tests
         public static readonly string Out = Path.Combine(FindRoot(), "out");
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "suite-test-" + Guid.NewGuid().ToString("N"));
         readonly List<Process> started = new List<Process>();
+        readonly List<string> output = new List<string>();
 
         public Machine() { Directory.CreateDirectory(Dir); }
 
@@ -50,8 +51,14 @@ namespace Suite.Tests
         public string GetRegistry(string key, string name)
         {
             var file = RegistryFile(key);
-            if (!File.Exists(file)) return null;
-            return XElement.Load(file).Elements().Where(v => (string)v.Attribute("name") == name).Select(v => v.Value).FirstOrDefault();
+            try
+            {
+                return XElement.Load(file).Elements().Where(v => (string)v.Attribute("name") == name).Select(v => v.Value).FirstOrDefault();
+            }
+            catch (Exception e) when (e is IOException || e is System.Xml.XmlException)
+            {
+                return null; // missing, or being written by Mono right now
+            }
         }
 
         /// <summary>The messages of an event log, oldest first.</summary>
@@ -64,6 +71,22 @@ namespace Suite.Tests
                 .Select(f => File.ReadAllText(f))
                 .Select(t => t.Substring(t.IndexOf('\n', t.IndexOf("ReplacementStrings:")) + 1).TrimEnd('\0', '\n', ' '))
                 .ToList();
+        }
+
+        /// <summary>
+        /// Writes an entry to an event log as the firmware service or another program does: the next
+        /// numbered file in Mono's local store, moved into place whole.
+        /// </summary>
+        public void WriteLog(string log, string source, string message)
+        {
+            var dir = Path.Combine(Dir, "log", log);
+            Directory.CreateDirectory(Path.Combine(dir, source));
+            Directory.CreateDirectory(Path.Combine(dir, log));
+            int next = Directory.GetFiles(dir, "*.log").Select(f => int.Parse(Path.GetFileNameWithoutExtension(f))).DefaultIfEmpty(0).Max() + 1;
+            var temp = Path.Combine(Dir, "entry.tmp");
+            File.WriteAllText(temp, "InstanceID: 0\nEntryType: 4\nSource: " + source + "\nCategory: 0\nTimeGenerated: "
+                + DateTime.Now.ToString("yyyyMMddHHmmssfff") + "\nReplacementStrings: 1\n" + message + "\0");
+            File.Move(temp, Path.Combine(dir, next + ".log"));
         }
 
         public string State(string file)
@@ -95,12 +118,29 @@ namespace Suite.Tests
             info.EnvironmentVariables["HOME"] = Dir;
             info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Dir, "log");
             info.EnvironmentVariables["STUB_STATE"] = Dir;
+            info.EnvironmentVariables["PATH"] = Path.Combine(Dir, "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
             var process = Track(Process.Start(info));
-            process.OutputDataReceived += (s, e) => { };
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.Add(e.Data); };
             process.ErrorDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             return process;
+        }
+
+        /// <summary>The lines that the programs started here wrote to their standard output.</summary>
+        public List<string> Output
+        {
+            get { lock (output) return new List<string>(output); }
+        }
+
+        /// <summary>Puts a program named <paramref name="name"/> on this machine's PATH that records its arguments in <paramref name="name"/>.args.</summary>
+        public void FakeCommand(string name)
+        {
+            var bin = Path.Combine(Dir, "bin");
+            Directory.CreateDirectory(bin);
+            var path = Path.Combine(bin, name);
+            File.WriteAllText(path, "#!/bin/sh\necho \"$*\" >> \"" + Path.Combine(Dir, name + ".args") + "\"\n");
+            Process.Start("chmod", "+x \"" + path + "\"").WaitForExit();
         }
 
         /// <summary>Runs out/<paramref name="exe"/> to its end and returns its exit code.</summary>
