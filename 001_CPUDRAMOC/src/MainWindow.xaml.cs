@@ -1777,9 +1777,9 @@ namespace CPU_DRAM_OC
                     {
                         Arc_freq_Temp.EndAngle = 127;
                     }
-                    else if (Arc_freq_Temp.EndAngle > 127)
+                    else if (Arc_freq_Temp.EndAngle < -127)
                     {
-                        Arc_freq_Temp.EndAngle = 127;
+                        Arc_freq_Temp.EndAngle = -127;
                     }
                     Update_Temp_ui_color((int)(Arc_freq_Temp.EndAngle));
                 }
@@ -2145,6 +2145,7 @@ namespace CPU_DRAM_OC
                 SetTuning.Tune(21, tRFC2, out reboot);
                 SetTuning.Tune(22, tRRD2, out reboot);
                 SetTuning.Tune(25, tRTP2, out reboot);
+                SetTuning.Tune(23, tWTR2, out reboot);
 
                 EventLog outlog = new EventLog();//power bios
                 outlog.Source = "PowerBiosServerSource";
@@ -2542,7 +2543,7 @@ namespace CPU_DRAM_OC
                 }
                 else
                 {
-                    if (Active_CPUoverrid == SL_CPUoverrid_offset.Value)
+                    if (Active_CPUoverrid_offset == SL_CPUoverrid_offset.Value)
                     {
                         change_CPUVoltage = false;
                     }
@@ -2696,7 +2697,7 @@ namespace CPU_DRAM_OC
             SL_CPUoverrid_offset.Focus();
             if (SL_Init)
             {
-                if (Active_CPUoverrid != SL_CPUoverrid_offset.Value)
+                if (Active_CPUoverrid_offset != SL_CPUoverrid_offset.Value)
                 {
                     change_CPUVoltage = true;
                 }
