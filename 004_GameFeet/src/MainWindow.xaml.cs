@@ -12,6 +12,7 @@ using System.Windows.Media;
 using GameFeet;
 using GameFeet.CustomContruol;
 using System.Windows.Media.Imaging;
+using CPU_DRAM_OC;
 
 
 namespace GameFeet

@@ -524,13 +524,13 @@ namespace GameFeet
         {
             MacrokeyContent macrokey = new MacrokeyContent();
             macrokey.KeyCode = Convert.ToInt32(data.Attributes["KeyCode"].Value);
-            // Only "KeyMake" and "KeyBreak" are recognised. Any other text leaves KeyMakeBreak at
-            // its default value.
-            if (data.Attributes["KeyMakeBreak"].Value == "KeyMake")
+            // Only "KEY_MAKE" and "KEY_BREAK", the names Save2Xml writes, are recognised. Any other
+            // text leaves KeyMakeBreak at its default value.
+            if (data.Attributes["KeyMakeBreak"].Value == "KEY_MAKE")
             {
                 macrokey.KeyMakeBreak = KeyGlobal.MakeBreak.KEY_MAKE;
             }
-            else if (data.Attributes["KeyMakeBreak"].Value == "KeyBreak")
+            else if (data.Attributes["KeyMakeBreak"].Value == "KEY_BREAK")
             {
                 macrokey.KeyMakeBreak = KeyGlobal.MakeBreak.KEY_BREAK;
             }
