@@ -51,8 +51,8 @@ namespace DevicePage
             InitializeComponent();
             box_group.ItemsSource = Enumerable.Range(1, Groups).ToList();
             box_mode.ItemsSource = Modes;
-            ShowParts();
             Reset();
+            ShowParts();
         }
 
         public bool IsSupportTp { set { _isSupportTp = value; ShowParts(); } }
