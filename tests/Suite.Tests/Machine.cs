@@ -66,11 +66,16 @@ namespace Suite.Tests
         {
             var dir = Path.Combine(Dir, "log", log);
             if (!Directory.Exists(dir)) return new List<string>();
-            return Directory.GetFiles(dir, "*.log")
-                .OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f)))
-                .Select(f => File.ReadAllText(f))
-                .Select(t => t.Substring(t.IndexOf('\n', t.IndexOf("ReplacementStrings:")) + 1).TrimEnd('\0', '\n', ' '))
-                .ToList();
+            var messages = new List<string>();
+            foreach (var file in Directory.GetFiles(dir, "*.log").OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f))))
+            {
+                var text = File.ReadAllText(file);
+                int strings = text.IndexOf("ReplacementStrings:");
+                if (strings < 0 || text.IndexOf('\n', strings) < 0 || !text.EndsWith("\0"))
+                    break; // being written right now: it and what follows are not there yet
+                messages.Add(text.Substring(text.IndexOf('\n', strings) + 1).TrimEnd('\0', '\n', ' '));
+            }
+            return messages;
         }
 
         /// <summary>
