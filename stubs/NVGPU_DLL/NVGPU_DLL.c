@@ -59,7 +59,9 @@ static void set(const char *key, int index, int value)
 	snprintf(name, sizeof name, "%s%d", key, index);
 	for (i = 0; i < count && strcmp(keys[i], name); i++)
 		;
-	if (i == count && count < MAX_KEYS)
+	if (i == MAX_KEYS)
+		return;
+	if (i == count)
 		snprintf(keys[count++], 64, "%s", name);
 	snprintf(values[i], 64, "%d", value);
 	state_path(path, sizeof path);
