@@ -2128,6 +2128,8 @@ namespace CPU_DRAM_OC
             {
                 // All text is converted before the first Tune call, so unparsable input throws
                 // before any setting is sent.
+                decimal reference = Convert.ToDecimal(box_reference.Text);
+                decimal ratio = Convert.ToDecimal(box_ratio.Text);
                 decimal tCL2 = Convert.ToDecimal(box_tCL2.Text);
                 decimal tRCD2 = Convert.ToDecimal(box_tRCD2.Text);
                 decimal tRas2 = Convert.ToDecimal(box_tRas2.Text);
@@ -2138,6 +2140,8 @@ namespace CPU_DRAM_OC
                 decimal tWTR2 = Convert.ToDecimal(box_tWTR2.Text);
 
                 SetTuning.Tune(64, 1, out reboot);
+                SetTuning.Tune(73, reference, out reboot);
+                SetTuning.Tune(19, ratio, out reboot);
                 SetTuning.Tune(7, tCL2, out reboot);
                 SetTuning.Tune(8, tRCD2, out reboot);
                 SetTuning.Tune(10, tRas2, out reboot);

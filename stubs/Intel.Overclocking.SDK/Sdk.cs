@@ -2,7 +2,8 @@
 // The processor it pretends to be: the tuning controls below (id, default, minimum, maximum, step, reboot) and
 // the monitors (id, maximum) are its data. Active control values, monitor readings and the brand string are
 // read from xtu.txt in the folder $STUB_STATE (default: current folder), lines "control.<id>=<value>",
-// "monitor.<id>=<value>" and "brand=<text>"; Tune writes the value it is given back there.
+// "monitor.<id>=<value>" and "brand=<text>"; Tune writes the value it is given back there. As on the processor
+// the code expects, control 88 (override mode) is listed only while the stored control 2 (override voltage) is not 0.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -68,7 +69,9 @@ namespace Intel.Overclocking.SDK.Tuning
         public List<ClientTuningControl> GetControls()
         {
             var state = State.Read();
-            return Controls.Select(c =>
+            string voltage;
+            bool overrideOn = state.TryGetValue("control.2", out voltage) && decimal.Parse(voltage, CultureInfo.InvariantCulture) != 0;
+            return Controls.Where(c => (uint)c[0] != 88 || overrideOn).Select(c =>
             {
                 uint id = (uint)c[0];
                 decimal min = (decimal)c[2], max = (decimal)c[3], step = (decimal)c[4];
