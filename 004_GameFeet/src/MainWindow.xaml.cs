@@ -1146,7 +1146,7 @@ namespace GameFeet
             if (profile_box.SelectedItem != null)
             {
                 pageMacro.Tips = _strTips4ProfileEdit;
-                ProfileEditor pe = new ProfileEditor();
+                ProfileEditor pe = new ProfileEditor(_profileInfo[profile_box.SelectedIndex].ProfileName, _profileInfo[profile_box.SelectedIndex].ProfileIconPath);
                 pe.ProfileEditEvent += new ProfileEditor.ProfileEditHandler(pe_ProfileEditEvent);
                 pe.ShowDialog();
                 // Name and icon go into the data only after the dialog closes. The list item text

@@ -6,8 +6,9 @@ using System.Windows.Media.Imaging;
 namespace GameFeet.CustomContruol
 {
     /// <summary>
-    /// Renames a profile and picks its icon. OK hands both to ProfileEditEvent and keeps them in
-    /// ProfileName and IconPath.
+    /// Renames a profile and picks its icon. It opens with the profile's name and icon; OK hands
+    /// both to ProfileEditEvent and keeps them in ProfileName and IconPath, which otherwise keep
+    /// the values it opened with.
     /// </summary>
     public partial class ProfileEditor : Window
     {
@@ -16,10 +17,15 @@ namespace GameFeet.CustomContruol
 
         public string IconPath = "";
         public string ProfileName = "";
+        private string chosenIcon;
 
-        public ProfileEditor()
+        public ProfileEditor(string name, string iconPath)
         {
             InitializeComponent();
+            ProfileName = box_name.Text = name;
+            IconPath = chosenIcon = iconPath;
+            if (!string.IsNullOrEmpty(iconPath))
+                img_icon.Source = new BitmapImage(new Uri(iconPath, UriKind.RelativeOrAbsolute));
         }
 
         private void Icon_Click(object sender, RoutedEventArgs e)
@@ -28,14 +34,15 @@ namespace GameFeet.CustomContruol
             dlg.Filter = "Images (*.png;*.jpg;*.bmp;*.ico)|*.png;*.jpg;*.bmp;*.ico";
             if (dlg.ShowDialog() == true)
             {
-                IconPath = dlg.FileName;
-                img_icon.Source = new BitmapImage(new Uri(IconPath));
+                chosenIcon = dlg.FileName;
+                img_icon.Source = new BitmapImage(new Uri(chosenIcon));
             }
         }
 
         private void OK_Click(object sender, RoutedEventArgs e)
         {
             ProfileName = box_name.Text;
+            IconPath = chosenIcon;
             if (ProfileEditEvent != null)
             {
                 ProfileEditEvent(ProfileName, img_icon.Source);

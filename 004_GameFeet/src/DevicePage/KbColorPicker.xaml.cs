@@ -129,11 +129,12 @@ namespace DevicePage
         }
 
         /// <summary>
-        /// The set-up colours QueKb gives a new keyboard: red, the light bar blue.
+        /// The set-up colours QueKb gives a new keyboard: red, the light bar blue. They go on the
+        /// keyboard at once.
         /// </summary>
         public void Reset()
         {
-            LoadUi(new KbColorStruct { Brightness = 3, Mode = 1 });
+            ReloadDefault(new KbColorStruct { Brightness = 3, Mode = 1 });
         }
 
         public void LoadUi(KbColorStruct kbColor)

@@ -193,6 +193,7 @@ namespace DevicePage
                 recordClock = null;
                 btn_record.Content = "RECORD";
                 box_value.Text = string.Join(" ", recorded.Select(k => k.KeyDisplay + (k.KeyMakeBreak == KeyGlobal.MakeBreak.KEY_MAKE ? "↓" : "↑")));
+                if (Lock4StaEvent != null) Lock4StaEvent(Page_KB.StaState.Detecting);
                 if (Lock4StaEvent != null) Lock4StaEvent(Page_KB.StaState.TimeExpired);
                 if (LockSelectionEvent != null) LockSelectionEvent(false);
             }
