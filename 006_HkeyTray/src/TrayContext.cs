@@ -24,6 +24,7 @@ namespace HkeyTray
             Global.myDevice = new MyDevice();
             Global.modebox = new ModeBox();
             argHandle = new ArgHandle();
+            Global.myDevice.ShowWhiteLedKbOsd = () => argHandle.ArgCase("061");
             ui.CreateControl();
 
             tray.Icon = SystemIcons.Application;

@@ -138,6 +138,13 @@ namespace Suite.Tests
                 Registry(m, "LEDKB\\LEDKB_Backlight", "2");
                 Registry(m, "LEDKB\\left", "0");
             }
+            using (var m = Tray("SupportWhiteLedKB", "1", "WhiteLedKb_Status", "1"))
+            {
+                // a white keyboard shows the level the firmware keeps, once a press
+                Code(m, "138", "135");
+                ShowsOsd(m, "osd_battery_off");
+                Assert.Equal(new[] { "osd_backlight_low", "osd_battery_off" }, Osd(m).SkipWhile(o => o == "osd_combo_on"));
+            }
         }
 
         [Fact]

@@ -52,6 +52,10 @@ namespace HkeyTray
         #region Run-time state
         public bool NBC_CPU_Running, NBC_GPU_Running, NBC_CPU_Trigger, NBC_GPU_Trigger;
         public bool IsCcOpen, IsCcOpening, ShowOSD_WhiteLedKB;
+        /// <summary>
+        /// Shows the white keyboard level as code 061 does; the tray points it at that path.
+        /// </summary>
+        public Action ShowWhiteLedKbOsd;
         public Global.CcPage CcPageStatus = Global.CcPage.close;
         #endregion
 
@@ -205,8 +209,17 @@ namespace HkeyTray
             Global.wmi.SetWmi(39, level);
         }
 
+        /// <summary>
+        /// The level as the firmware keeps it (WhiteLedKb_Status); while ShowOSD_WhiteLedKB is set it is
+        /// shown once.
+        /// </summary>
         public int GetWhiteLedKb()
         {
+            if (ShowOSD_WhiteLedKB)
+            {
+                ShowOSD_WhiteLedKB = false;
+                ShowWhiteLedKbOsd();
+            }
             return WhiteLedKb_Status;
         }
         #endregion
