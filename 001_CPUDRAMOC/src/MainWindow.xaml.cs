@@ -217,7 +217,9 @@ namespace CPU_DRAM_OC
             // parse reads as 0.
             if (((flag >> 23) & 0x01) == 0 && ((flag >> 24) & 0x01) == 0)
             {
+                loadingW.Close();
                 Close();
+                return;
             }
 
             // The design size from the XAML is captured before FitWindowSize replaces Width and
@@ -260,6 +262,7 @@ namespace CPU_DRAM_OC
                 // not mark changes or enforce the ratio ordering.
                 SL_Init = true;
             }
+            service.Dispose();
             // The first poll comes 100 ms after start. From then on the service is polled once a
             // second until it reports Running.
             checkService.Interval = TimeSpan.FromSeconds(1);
@@ -433,9 +436,13 @@ namespace CPU_DRAM_OC
             // Adding 20 keeps the monitor's maximum short of the end of the dial.
             GPUTempFull = (int)max_mem + 20;
 
+            // Set_CPUOC runs this again after each save, so the handlers are taken off before they
+            // are added and each stays hooked once.
+            Microsoft.Win32.SystemEvents.PowerModeChanged -= SystemEvents_PowerModeChanged;
             Microsoft.Win32.SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
             // At 100 ms per tick, every tenth tick samples and the other nine animate the gauges.
             Read_timer.Interval = TimeSpan.FromMilliseconds(100);
+            Read_timer.Tick -= Read_timer_Tick;
             Read_timer.Tick += Read_timer_Tick;
             Read_timer.Start();
         }
@@ -556,7 +563,7 @@ namespace CPU_DRAM_OC
                 }
 
                 SL_powerlimittime.DataContext = data;
-                SL_powerlimittime.Maximum = data.Count;
+                SL_powerlimittime.Maximum = data.Count - 1;
                 // If the active value is not in the list, the slider and text keep their previous
                 // values and Active_PLTime is not set.
                 for (int i= 0; i< data.Count;i++)
@@ -614,7 +621,6 @@ namespace CPU_DRAM_OC
                 SL_powerlimit2.SmallChange = SL_powerlimit1.SmallChange;
                 SL_powerlimit2.Minimum = SL_powerlimit1.Minimum;
                 SL_powerlimit2.Maximum = SL_powerlimit1.Maximum;
-                Active_PL2 = SL_powerlimit2.Value;
                 if (OBOC)
                 {
                     if (Convert.ToString(value) == Convert.ToString("79228162514264337593543950335"))
@@ -630,6 +636,7 @@ namespace CPU_DRAM_OC
                 {
                     SL_powerlimit2.Value = Convert.ToDouble(value);
                 }
+                Active_PL2 = SL_powerlimit2.Value;
             }
             else
             {
@@ -1432,7 +1439,8 @@ namespace CPU_DRAM_OC
             //ratio
             byte[] Value = new byte[128];
             section = "RATIO";
-            GetPrivateProfileSection(section, Value, 128, targetpath);
+            // The size is given in characters: 64 UTF-16 characters fill the 128 bytes.
+            GetPrivateProfileSection(section, Value, Value.Length / 2, targetpath);
             // The section comes back as NUL-separated "name=value" lines ending in a double NUL.
             // An empty section leaves a single empty string.
             string[] Unicode_value = Encoding.Unicode.GetString(Value).Trim('\0').Split('\0');
@@ -1639,7 +1647,7 @@ namespace CPU_DRAM_OC
                 {
                     timer_temp = 0;
                     d = Convert.ToDecimal(monitor.GetMonitorValue(2701131777));
-                    string temp = (Math.Round(d, 3).ToString("#0.####"));
+                    string temp = (Math.Round(d, 0).ToString("#0.####"));
                     Temp_new = Convert.ToInt16(temp);
                     if (Convert.ToInt16(Temp_v.Content) != Temp_new)
                     {
@@ -1677,15 +1685,19 @@ namespace CPU_DRAM_OC
                 }
 
                 // Capacity and Available MBytes are both in MB. Example: 16384 total and 6000
-                // available give 10384 in use, a bar at 10.14 of 16 GB, and 63%.
-                UInt64 RamInUse = MyGarneliaMemory.Capacity - (ulong)ramCounter.NextValue();
+                // available give 10384 in use, a bar at 10.14 of 16 GB, and 63%. With no capacity
+                // read by GetMemoryInfo the memory bars are left as they are.
+                if (MyGarneliaMemory.Capacity > 0)
+                {
+                    UInt64 RamInUse = MyGarneliaMemory.Capacity - (ulong)ramCounter.NextValue();
 
-                mem_InUse_bar.Maximum = Math.Round((double)MyGarneliaMemory.Capacity / 1024d, 2);
-                mem_InUse_bar.Value = Math.Round((double)RamInUse / 1024d, 2);
-                int s_var = (int)(((ulong)100 * RamInUse) / MyGarneliaMemory.Capacity);
-                string RAM_percent = s_var.ToString();
-                memory_utilization_v.Text = RAM_percent;
-                mem_usage_bar.Value = (double)s_var;
+                    mem_InUse_bar.Maximum = Math.Round((double)MyGarneliaMemory.Capacity / 1024d, 2);
+                    mem_InUse_bar.Value = Math.Round((double)RamInUse / 1024d, 2);
+                    int s_var = (int)(((ulong)100 * RamInUse) / MyGarneliaMemory.Capacity);
+                    string RAM_percent = s_var.ToString();
+                    memory_utilization_v.Text = RAM_percent;
+                    mem_usage_bar.Value = (double)s_var;
+                }
             }
             else
             {

@@ -70,7 +70,7 @@ namespace CPU_DRAM_OC
 		public string SetCommand(string data)
 		{
 			string ret = "";
-			data.ToLower();
+			data = data.ToLower();
 			try
 			{
 				inlog.WriteEntry(data);

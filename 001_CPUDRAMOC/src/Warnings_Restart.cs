@@ -34,6 +34,8 @@ namespace CPU_DRAM_OC
 			// PowerModeChanged is a static event raised off the UI thread, so the handler marshals
 			// back through the Dispatcher.
 			Microsoft.Win32.SystemEvents.PowerModeChanged += new PowerModeChangedEventHandler(this.SystemEvents_PowerModeChanged);
+			// The static event would keep a closed window alive, so the handler is taken off on close.
+			this.Closed += (s, e) => Microsoft.Win32.SystemEvents.PowerModeChanged -= this.SystemEvents_PowerModeChanged;
 			#endregion
 		}
 		
