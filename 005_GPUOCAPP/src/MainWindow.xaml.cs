@@ -630,10 +630,10 @@ namespace GPUOC_APP
             get
             {
                 // Values are stored as strings under HKCU\Software\hotkey, one per card and clock.
-                // The "0" default covers only a missing value; if the key itself is absent,
-                // Registry.GetValue returns null. Convert.ToInt16 limits stored values to
-                // -32768..32767.
-                string ret = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "GPUOC_Freq", "0").ToString();
+                // The "0" default covers a missing value; if the key itself is absent,
+                // Registry.GetValue returns null, which reads as "0" too. Convert.ToInt16 limits
+                // stored values to -32768..32767.
+                string ret = (Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "GPUOC_Freq", "0") ?? "0").ToString();
                 return Convert.ToInt16(ret);
             }
             set
@@ -646,7 +646,7 @@ namespace GPUOC_APP
         {
             get
             {
-                string ret = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "GPUOC2_Freq", "0").ToString();
+                string ret = (Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "GPUOC2_Freq", "0") ?? "0").ToString();
                 return Convert.ToInt16(ret);
             }
             set
@@ -659,7 +659,7 @@ namespace GPUOC_APP
         {
             get
             {
-                string ret = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "GPUMOC_Freq", "0").ToString();
+                string ret = (Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "GPUMOC_Freq", "0") ?? "0").ToString();
                 return Convert.ToInt16(ret);
             }
             set
@@ -671,7 +671,7 @@ namespace GPUOC_APP
         {
             get
             {
-                string ret = Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "GPUMOC2_Freq", "0").ToString();
+                string ret = (Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "GPUMOC2_Freq", "0") ?? "0").ToString();
                 return Convert.ToInt16(ret);
             }
             set

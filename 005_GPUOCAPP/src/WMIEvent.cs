@@ -68,7 +68,7 @@ namespace GPUOC_APP
         public string SetCommand(string data)
         {
             string error = "";
-            data.ToLower();
+            data = data.ToLower();
             // A write failure surfaces as ArgumentException("SetCommand"). The original exception
             // is not kept.
             try
@@ -111,7 +111,7 @@ namespace GPUOC_APP
 
         public string CurrentMode()
         {
-            string currentMode = Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "CurrentMode", "").ToString();
+            string currentMode = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "CurrentMode", "") ?? "").ToString();
             return currentMode;
         }
 
@@ -119,7 +119,7 @@ namespace GPUOC_APP
         {
             get
             {
-                string fanspeed = Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "FanSpeed_Backup", "0").ToString();
+                string fanspeed = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "FanSpeed_Backup", "0") ?? "0").ToString();
                 // Convert.ToInt16 throws for non-numeric text or for values outside -32768..32767.
                 return System.Convert.ToInt16(fanspeed);
             }
@@ -135,7 +135,7 @@ namespace GPUOC_APP
             {
                 // Each mode keeps its own FanSpeed under a subkey named by CurrentMode.
                 string fanmode = CurrentMode() + '\\';
-                string fanspeed = Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\" + fanmode, "FanSpeed", "0").ToString();
+                string fanspeed = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\" + fanmode, "FanSpeed", "0") ?? "0").ToString();
                 return System.Convert.ToInt16(fanspeed);
             }
             set
@@ -148,21 +148,21 @@ namespace GPUOC_APP
         public int FanStart()
         {
             string fanmode = CurrentMode() + '\\';
-            string command = Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\" + fanmode, "FanStart", "0").ToString();
+            string command = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\" + fanmode, "FanStart", "0") ?? "0").ToString();
             return System.Convert.ToInt32(command, 10);
         }
 
         public int FanStop()
         {
             string fanmode = CurrentMode() + '\\';
-            string command = Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\" + fanmode, "FanStop", "0").ToString();
+            string command = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\" + fanmode, "FanStop", "0") ?? "0").ToString();
             return System.Convert.ToInt32(command, 10);
         }
 
         public int FanFullSpeed()
         {
             string fanmode = CurrentMode() + '\\';
-            string command = Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\" + fanmode, "FanFullSpeed", "0").ToString();
+            string command = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\" + fanmode, "FanFullSpeed", "0") ?? "0").ToString();
             return System.Convert.ToInt32(command, 10);
         }
     }

@@ -31,6 +31,8 @@ namespace GPUOC_APP
             LoadMultiLang();
 
             Microsoft.Win32.SystemEvents.PowerModeChanged += this.SystemEvents_PowerModeChanged;
+            // The static event would keep a closed window alive, so the handler is taken off on close.
+            this.Closed += (s, e) => Microsoft.Win32.SystemEvents.PowerModeChanged -= this.SystemEvents_PowerModeChanged;
         }
 
         /// <summary>
