@@ -9,7 +9,7 @@ namespace nbc
 {
     public partial class Form1 : Form
     {
-        bool islock, ICCevent;
+        bool islock, isduty, ICCevent;
         int SSID, solution, APPStatus,iReturn;
         bool AP_FurMark, AP_PRIME95, AP_AIDA64, AP_3dmark06, AP_3dmard11, AP_3dmark, AP_sysmark_2014,AP_cinebench_windows_64_bit;
         private static EventLog outlog = new EventLog();
@@ -166,11 +166,15 @@ namespace nbc
                         int d3 = 0x00;
                         int d4 = 0x00;
                         SetFanDuty(d1, d2, d3, d4);
+                        // The duty is forced without a lock, so isduty marks it for the return
+                        // to fan auto.
+                        isduty = true;
                     }
-                    else if (islock)
+                    else if (islock || isduty)
                     {
                         SetLockFreq(0, 0);
                         SetFanAuto();
+                        isduty = false;
                     }
                     // Calling Start on a timer that is already running keeps it running.
                     timer1.Start();
@@ -461,7 +465,7 @@ namespace nbc
         }
         public int GPUOC_Status
         {
-            get { string s = Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "GPUOC_Status", "0").ToString(); if (s == "") { s = "0"; } return Convert.ToInt16(s); }
+            get { string s = Convert.ToString(Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "GPUOC_Status", "0")); if (s == "") { s = "0"; } return Convert.ToInt16(s); }
             set { Registry.SetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "GPUOC_Status", value.ToString()); }
         }
         public int GPUOC2_Status

@@ -66,6 +66,16 @@ namespace Suite.Tests
                 // the lock and duty went out once while the pair ran
                 Assert.Equal(1, m.Log("PowerBiosServerLog").Count(e => e == "w_arg104^52438"));
             }
+            using (var m = new Machine())
+            {
+                m.SetRegistry(Hotkey, "pci_id", "34058");
+                var benchmark = m.Fake("3dmark06"); // the duty alone, with no lock
+                m.Start("nbc.exe", "START");
+
+                Machine.Until(() => m.Log("PowerBiosServerLog").Contains("w_arg104^52438"), 10, "fan duty");
+                m.Kill(benchmark);
+                Machine.Until(() => m.Log("PowerBiosServerLog").Contains("w_arg105^15"), 10, "fan auto");
+            }
         }
 
         [Fact]
