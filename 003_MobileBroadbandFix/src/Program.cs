@@ -268,9 +268,9 @@ namespace MobileBroadbandFix
         uint memberIndex, out SP_DEVINFO_DATA deviceInfoData);
 
         /// <summary>
-        /// Applies the given state change to the first Net-class device whose hardware ID holds
-        /// "USB" and "12D1", plus either "157" or "15BB". Like the other Set methods, it throws
-        /// when no device matches.
+        /// Applies the given state change to the first attached Net-class device that
+        /// GetMobileBroadbandDevice's test matches: "VID_12D1" or "VID_1199" in its hardware ID,
+        /// in any case. Like the other Set methods, it throws when no device matches.
         /// </summary>
         private static void SetDev(UInt32 action) // disable/Enable/reset   Hauwei 3G/LTE Module
         {
@@ -279,7 +279,9 @@ namespace MobileBroadbandFix
 
             try
             {
-                info = SetupDiGetClassDevsW(ref guidNULL, null, IntPtr.Zero, DIGCF_ALLCLASSES);
+                // DIGCF_PRESENT leaves out entries of devices that are no longer attached, whose
+                // state cannot be changed.
+                info = SetupDiGetClassDevsW(ref guidNULL, null, IntPtr.Zero, DIGCF_ALLCLASSES | DIGCF_PRESENT);
                 CheckError("SetupDiGetClassDevs", -1);
 
                 SP_DEVINFO_DATA devinfo = new SP_DEVINFO_DATA();
@@ -299,32 +301,30 @@ namespace MobileBroadbandFix
                     {
                         string value = GetStringPropertyForDevice(info, devinfo, 1);
 
-                        // These two tests are case-sensitive, unlike the lowercase comparison in
-                        // GetMobileBroadbandDevice.
-                        if (value.Contains("USB") && value.Contains("12D1"))
+                        // The same test as GetMobileBroadbandDevice, so the modem that it
+                        // reports is the one changed here.
+                        var compareValue = (value ?? "").ToLower();
+                        if (compareValue.Contains("VID_12d1".ToLower()) || compareValue.Contains("VID_1199".ToLower()))
                         {
-                            if (value.Contains("157") || value.Contains("15BB"))
-                            {
-                                SP_CLASSINSTALL_HEADER header = new SP_CLASSINSTALL_HEADER();
-                                header.cbSize = (UInt32)Marshal.SizeOf(header);
-                                header.InstallFunction = DIF_PROPERTYCHANGE;
+                            SP_CLASSINSTALL_HEADER header = new SP_CLASSINSTALL_HEADER();
+                            header.cbSize = (UInt32)Marshal.SizeOf(header);
+                            header.InstallFunction = DIF_PROPERTYCHANGE;
 
-                                SP_PROPCHANGE_PARAMS parms = new SP_PROPCHANGE_PARAMS();
-                                parms.ClassInstallHeader = header;
+                            SP_PROPCHANGE_PARAMS parms = new SP_PROPCHANGE_PARAMS();
+                            parms.ClassInstallHeader = header;
 
-                                parms.StateChange = action;
+                            parms.StateChange = action;
 
-                                parms.Scope = (UInt32)Scopes.Global;
-                                parms.HwProfile = 0;
+                            parms.Scope = (UInt32)Scopes.Global;
+                            parms.HwProfile = 0;
 
-                                SetupDiSetClassInstallParams(info, ref devinfo, ref parms, (UInt32)Marshal.SizeOf(parms));
-                                CheckError("SetupDiSetClassInstallParams", -1);
+                            SetupDiSetClassInstallParams(info, ref devinfo, ref parms, (UInt32)Marshal.SizeOf(parms));
+                            CheckError("SetupDiSetClassInstallParams", -1);
 
-                                SetupDiChangeState(info, ref devinfo);
-                                Marshal.GetLastWin32Error();
-                                CheckError("SetupDiChangeState", -1);
-                                break;
-                            }
+                            SetupDiChangeState(info, ref devinfo);
+                            Marshal.GetLastWin32Error();
+                            CheckError("SetupDiChangeState", -1);
+                            break;
                         }
 
                     }
@@ -375,7 +375,7 @@ namespace MobileBroadbandFix
 
                         // Both sides are lowercased, so the test ignores case. "VID_12d1" and
                         // "vid_12D1" match alike.
-                        var compareValue = value.ToLower(); 
+                        var compareValue = (value ?? "").ToLower();
                         if (compareValue.Contains("VID_12d1".ToLower()) || compareValue.Contains("VID_1199".ToLower()))
                         {
                             int pulStatus = 0, pulProblemNumber = 0;
@@ -467,8 +467,10 @@ namespace MobileBroadbandFix
                 SetupDiGetDeviceRegistryPropertyW(info, ref devdata, propId, out proptype, ptrBuf, buffersize, ref outsize);
                 // outsize is the byte count SetupAPI reports as needed. For example, 40 bytes
                 // gives a 20-character string, trailing nulls included.
-                byte[] buffer = new byte[outsize];
-                Marshal.Copy(ptrBuf, buffer, 0, (int)outsize);
+                // A larger size than the buffer comes with ERROR_INSUFFICIENT_BUFFER, so only the
+                // buffer is copied before that error is thrown below.
+                byte[] buffer = new byte[Math.Min(outsize, buffersize)];
+                Marshal.Copy(ptrBuf, buffer, 0, buffer.Length);
 
                 // The last error is read only after the copy. The result is judged by this error,
                 // not by the call's return value.

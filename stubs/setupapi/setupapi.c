@@ -2,7 +2,8 @@
  * Built as libsetupapi.so, the name Mono looks up for [DllImport("setupapi.dll")].
  * The devices live in setupapi.txt in the folder $STUB_STATE (default: current folder), one a line:
  *   <class GUID> <state> <hardware ID>[;<hardware ID>...]
- * with state one of started, stopped, disabled, problem (code 10), private (a private problem).
+ * with state one of started, stopped, disabled, problem (code 10), private (a private problem),
+ * absent (a device that was attached once and is not now: listed without DIGCF_PRESENT only).
  * SetupDiChangeState writes an enable (started) or disable (disabled) back to that file.
  * Every entry sets errno, which Mono's Marshal.GetLastWin32Error() reads. */
 #include <errno.h>
@@ -14,6 +15,8 @@
 #define ERROR_INVALID_DATA 13
 #define ERROR_INSUFFICIENT_BUFFER 122
 #define ERROR_NO_MORE_ITEMS 0x103
+#define ERROR_NO_SUCH_DEVINST 0xE000020B
+#define DIGCF_PRESENT 0x2
 #define DN_STARTED 0x8
 #define DN_HAS_PROBLEM 0x400
 #define DN_PRIVATE_PROBLEM 0x8000
@@ -28,6 +31,8 @@ struct device_set { int count; struct device devices[MAX_DEVICES]; };
 
 /* Each SetupDiGetClassDevsW reads the list anew, as a fresh snapshot of the machine. */
 static struct device_set machine;
+/* The devices of the last list, as indexes into machine. */
+static int listed[MAX_DEVICES], listed_count;
 
 static void state_path(char *path, size_t size)
 {
@@ -91,19 +96,23 @@ static void parse_guid(const char *text, uint8_t out[16])
 
 void *SetupDiGetClassDevsW(const void *class_guid, const void *enumerator, void *parent, uint32_t flags)
 {
+	int i;
 	load();
+	for (listed_count = i = 0; i < machine.count; i++)
+		if (!(flags & DIGCF_PRESENT) || strcmp(machine.devices[i].state, "absent"))
+			listed[listed_count++] = i;
 	errno = 0;
 	return &machine;
 }
 
 int SetupDiEnumDeviceInfo(void *set, uint32_t index, SP_DEVINFO_DATA *data)
 {
-	if (index >= (uint32_t)machine.count) {
+	if (index >= (uint32_t)listed_count) {
 		errno = ERROR_NO_MORE_ITEMS;
 		return 0;
 	}
-	parse_guid(machine.devices[index].guid, data->classGuid);
-	data->devInst = index + 1;
+	parse_guid(machine.devices[listed[index]].guid, data->classGuid);
+	data->devInst = listed[index] + 1;
 	errno = 0;
 	return 1;
 }
@@ -124,7 +133,6 @@ int SetupDiGetDeviceRegistryPropertyW(void *set, SP_DEVINFO_DATA *data, uint32_t
 	*type = 7;
 	*required = bytes;
 	if (bytes > size) {
-		*required = 0;
 		errno = ERROR_INSUFFICIENT_BUFFER;
 		return 0;
 	}
@@ -156,6 +164,10 @@ int SetupDiChangeState(void *set, SP_DEVINFO_DATA *data)
 		errno = ERROR_INVALID_DATA;
 		return 0;
 	}
+	if (!strcmp(d->state, "absent")) {
+		errno = (int)ERROR_NO_SUCH_DEVINST;
+		return 0;
+	}
 	if (d->change == 1)
 		strcpy(d->state, "started");
 	else if (d->change == 2)
@@ -178,7 +190,7 @@ int CM_Get_DevNode_Status(int32_t *status, int32_t *problem, uint32_t dev_inst, 
 	SP_DEVINFO_DATA data;
 	data.devInst = dev_inst;
 	errno = 0;
-	if (!(d = device_of(&data)))
+	if (!(d = device_of(&data)) || !strcmp(d->state, "absent"))
 		return 0xD; /* CR_NO_SUCH_DEVNODE */
 	*status = 0;
 	*problem = 0;

@@ -26,6 +26,17 @@ namespace Suite.Tests
                 Assert.Equal(new[] { "MobileBroadbandFix-3G:1", "MobileBroadbandFix-3G:Disable", "MobileBroadbandFix-3G:Enable" }, m.Log("OutLog"));
                 Assert.Equal(string.Format(Modem, "started"), m.State("setupapi.txt"));
             }
+            // a modem of the second vendor, and one behind a stale entry of a modem no longer attached
+            const string Sierra = "4d36e972-e325-11ce-bfc1-08002be10318 {0} USB\\VID_1199&PID_9071\n";
+            using (var m = Pass("10.0.19045", string.Format(Sierra, "disabled")))
+            {
+                Assert.Equal(new[] { "MobileBroadbandFix-3G:1", "MobileBroadbandFix-3G:Disable", "MobileBroadbandFix-3G:Enable" }, m.Log("OutLog"));
+                Assert.Equal(string.Format(Sierra, "started"), m.State("setupapi.txt"));
+            }
+            using (var m = Pass("10.0.19045", string.Format(Modem, "absent") + string.Format(Modem, "disabled")))
+            {
+                Assert.Equal(string.Format(Modem, "absent") + string.Format(Modem, "started"), m.State("setupapi.txt"));
+            }
         }
 
         [Fact]
