@@ -356,7 +356,9 @@ namespace HkeyTray
                         }
                         break;
                     case "119":
-                        Global.myDevice.BatteryCharge = Convert.ToInt16(log);
+                        // The stop-charging setting is off again, as after an AC unplug under
+                        // S4/S5 (see 136).
+                        Global.myDevice.BatteryCharge = 0;
                         break;
                     case "123":
                         if (Global.myDevice.MacroKeySupport)
@@ -936,8 +938,7 @@ namespace HkeyTray
                         // = 2, 1122 >> 8 = 4, 8290 >> 8 = 32, 16482 >> 8 = 64. 2146, 4194 and
                         // 32866 give 8, 16 and 128.
                         BeepType = (Convert.ToUInt32(log) >> 8);
-                        // A type with no case here leaves Beep_ON_Time and Beep_OFF_Time as the
-                        // last matched alarm set them.
+                        // Types 8, 16 and 128 have no pattern of their own and sound as type 1.
                         switch (BeepType)
                         {
                             case 1:
@@ -961,6 +962,10 @@ namespace HkeyTray
                                 Beep_OFF_Time = 1500;
                                 break;
                             case 3:
+                                break;
+                            default:
+                                Beep_ON_Time = 1000;
+                                Beep_OFF_Time = 1000;
                                 break;
                         }
                         // The interval covers one tone plus one pause. Type 2, for example, gives
@@ -1042,9 +1047,11 @@ namespace HkeyTray
                 Global.wmi.FileExec("mute_via_pcbeep.exe", "");
                 // The default render endpoint is unmuted after mute_via_pcbeep.exe runs, so the
                 // beep resource stays audible even when the system volume was muted.
-                var enumerator1 = new MMDeviceEnumerator();
-                var device1 = enumerator1.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);//get system audio device
-                device1.AudioEndpointVolume.Mute = false;
+                using (var enumerator1 = new MMDeviceEnumerator())
+                using (var device1 = enumerator1.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia))//get system audio device
+                {
+                    device1.AudioEndpointVolume.Mute = false;
+                }
             }
             else if (Global.myDevice.PC_Beep_Source == 0)
             {

@@ -169,7 +169,7 @@ namespace Suite.Tests
                 Machine.Until(() => m.Log("OutLog").Contains("NBC START"), 20, "nbc START");
                 Code(m, "103");
                 Machine.Until(() => m.Log("OutLog").Contains("NBC STOP"), 20, "nbc STOP");
-                Commands(m, "w_arg255^NBC1.exe^1", "w_arg121^385875968", "w_arg255^NBC1.exe^0");
+                Commands(m, "w_arg255^nbc1.exe^1", "w_arg121^385875968", "w_arg255^nbc1.exe^0");
             }
         }
 
@@ -228,15 +228,16 @@ namespace Suite.Tests
         [Fact]
         public void BatteryCodes()
         {
-            using (var m = Tray("PCbeep", "0", "PC_Beep_Source", "0"))
+            using (var m = Tray("PCbeep", "0", "PC_Beep_Source", "0", "BatteryCharge", "1"))
             {
                 Code(m, "135", "186");
                 ShowsOsd(m, "osd_battery_off");
                 Registry(m, "ECBatteryLow", "1");
                 Registry(m, "BatteryCharge", "0");
-                Code(m, "187", "119");
+                Code(m, "119", "187");
                 Registry(m, "ECBatteryLow", "0");
-                Registry(m, "BatteryCharge", "119");
+                // written with 187's change, after 119's: a 0/1 state, not the code
+                Assert.Equal("0", m.GetRegistry(Hotkey, "BatteryCharge"));
                 Assert.DoesNotContain(m.Output, l => l.StartsWith("ArgCase_"));
             }
         }
@@ -257,6 +258,12 @@ namespace Suite.Tests
                 // after a stop a new pattern starts, with its own timing
                 Code(m, "1122");
                 Machine.Until(() => m.State("win32.log").Contains("Beep 1000 500"), 10, "the next pattern");
+            }
+            using (var m = Tray())
+            {
+                Code(m, "2146"); // type 8, with no pattern of its own, as the first alarm
+                Machine.Until(() => m.State("win32.log").Contains("Beep 1000 1000"), 10, "a beep");
+                Assert.DoesNotContain(m.Output, l => l.StartsWith("ArgCase_"));
             }
         }
 
