@@ -288,14 +288,14 @@ namespace GameFeet
             // Queued behind current UI work instead of run inline.
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                pageKbcolor.BrightnessDownFromHotkey();
+                pageKbcolor?.BrightnessDownFromHotkey();
             }));
         }
         private void wmi_BrightnessUp()
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                pageKbcolor.BrightnessUpFromHotkey();
+                pageKbcolor?.BrightnessUpFromHotkey();
             }));
         }
 
@@ -868,18 +868,20 @@ namespace GameFeet
             }
 
             // Returns false for a missing file, a parse failure and an empty profile list alike.
-            // The caller creates a default profile in each case.
-            _profileInfo.Clear();
-            if (!XmlRW.LoadXml(fileName, LoadBrightness, out _profileInfo))
+            // The caller creates a default profile in each case. The current profiles are
+            // replaced only by a file that loads with at least one profile.
+            List<ProfileInfo> loaded;
+            if (!XmlRW.LoadXml(fileName, LoadBrightness, out loaded))
             {
                 return false;
             }
 
-            if (_profileInfo.Count == 0)
+            if (loaded.Count == 0)
             {
                 return false;
             }
 
+            _profileInfo = loaded;
             return true;
         }
 
@@ -1401,6 +1403,9 @@ namespace GameFeet
                 {
                     setkb.SetMouseEnableFilter();
                 }
+                // Unlocking also runs when the list is already unlocked, so any attached handler
+                // is detached first.
+                profile_box.SelectionChanged -= new SelectionChangedEventHandler(profile_box_SelectionChanged);
                 profile_box.SelectionChanged += new SelectionChangedEventHandler(profile_box_SelectionChanged);
             }
             profile_box.Cursor = cursor;

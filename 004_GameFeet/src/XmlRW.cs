@@ -262,7 +262,7 @@ namespace GameFeet
                         p.IsKbEnable = Convert.ToBoolean(Convert.ToInt32(xn1.Attributes["IsKbEnable"].Value));
                         p.IsMouseEnable = Convert.ToBoolean(Convert.ToInt32(xn1.Attributes["IsMouseEnable"].Value));
                         p.ProfileIconPath = xn1.Attributes["Icon"].Value;
-                        p.ProfileIndex = i;
+                        p.ProfileIndex = _profileInfo.Count;
                         foreach (XmlNode xn2 in xn1.ChildNodes)
                         {
                             // This is a substring match, so any child name containing "Set_" is
@@ -436,6 +436,7 @@ namespace GameFeet
             myxml.Load(filename);
             XmlNodeList xnl = myxml.SelectNodes("root");
             int xnlCount = xnl.Count;
+            int index = 0;
 
             for (int i = 0; i < xnlCount; i++)
             {
@@ -449,7 +450,7 @@ namespace GameFeet
                         profile.ProfileName = xn1.Attributes["Name"].Value;
                         profile.IsSelected = IsSelected;
                         profile.ProfileIconPath = xn1.Attributes["Icon"].Value;
-                        profile.ProfileIndex = i;
+                        profile.ProfileIndex = index;
                         profile.CurrentDevice = Convert.ToInt32(xn1.Attributes["CurrentDevice"].Value);
                         profile.IsKbEnable = Convert.ToBoolean(Convert.ToInt32(xn1.Attributes["IsKbEnable"].Value));
                         profile.IsMouseEnable = Convert.ToBoolean(Convert.ToInt32(xn1.Attributes["IsMouseEnable"].Value));
@@ -462,10 +463,12 @@ namespace GameFeet
                                 continue;
                             }
                             KeyInfo key = new KeyInfo();
+                            key.Device = (KeyGlobal.DeviceType)Convert.ToInt32(xn2.Attributes["Device"].Value);
                             key.ActionType = (KeyGlobal.KeyActionType)Convert.ToInt32(xn2.Attributes["Action"].Value);
                             key.IsKeypressDelay = Convert.ToBoolean(Convert.ToInt32(xn2.Attributes["IsKeypressDelay"].Value));
                             key.KeyCode = Convert.ToInt32(xn2.Attributes["KeyCode"].Value);
                             key.KeyDisplay = xn2.Attributes["KeyDisplay"].Value;
+                            key.KeyName = xn2.Attributes["UiName"].Value;
                             key.Tip = xn2.Attributes["Tip"].Value;
                             foreach (XmlNode xn3 in xn2.ChildNodes)
                             {
@@ -479,15 +482,15 @@ namespace GameFeet
                                         key.AppEventId = Convert.ToInt32(xn3.Attributes["AppEventId"].Value);
                                         break;
                                     case KeyGlobal.KeyActionType.textitem:
-                                        // A new list is made for each child node instead of adding
-                                        // to the key's existing list.
+                                        // Each child's step is added to the key's own list, so a
+                                        // make and break pair keeps both steps.
                                         List<MacrokeyContent> tList = new List<MacrokeyContent>();
                                         // This matches the shorter substring "Start", unlike the
                                         // "StartKey" check in LoadXml.
                                         if (xn3.Name.Contains("Start"))
                                         {
                                             tList.Clear();
-                                            tList = AddMacroKeyData(xn3, tList, KeyGlobal.KeyActionType.textitem);
+                                            tList = AddMacroKeyData(xn3, key.StartKey, KeyGlobal.KeyActionType.textitem);
                                             key.StartKey = tList;
                                         }
                                         if (xn3.Name.Contains("Text"))
@@ -497,7 +500,7 @@ namespace GameFeet
                                         if (xn3.Name.Contains("SendKey"))
                                         {
                                             tList.Clear();
-                                            tList = AddMacroKeyData(xn3, tList, KeyGlobal.KeyActionType.textitem);
+                                            tList = AddMacroKeyData(xn3, key.SendKey, KeyGlobal.KeyActionType.textitem);
                                             key.SendKey = tList;
                                         }
                                         break;
@@ -509,6 +512,7 @@ namespace GameFeet
                         // never parsed.
                         return profile;
                     }
+                    index++;
                 }
                 
             }
