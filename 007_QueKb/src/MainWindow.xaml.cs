@@ -278,9 +278,11 @@ namespace QueKb
 
             // GetUpperBound(0) is the count minus one, so a value above zero means at least one
             // other process with this name is running besides this one.
+            // The process ends here, before the constructor goes on to close the other tools and
+            // send commands.
             if ((Process.GetProcessesByName(processName).GetUpperBound(0)) > 0)
             {
-                this.Close();
+                Environment.Exit(0);
             }
         }
         /// <summary>
@@ -699,11 +701,13 @@ namespace QueKb
         }
 
         /// <summary>
+        /// Stores the chosen type as "kbtype" under the userdefine key, where LoadReg reads it.
         /// Writes to outlog, not inlog, then waits 150 ms before Environment.Exit ends the process
         /// without the normal window-closing sequence.
         /// </summary>
         private void Save_Click(object sender, RoutedEventArgs e)
         {
+            Microsoft.Win32.Registry.SetValue(UserRegKey, "kbtype", currtKb.ToString());
             outlog.WriteEntry("Arg777^0");
             System.Threading.Thread.Sleep(150);
             Environment.Exit(0);
