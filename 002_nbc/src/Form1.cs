@@ -10,8 +10,8 @@ namespace nbc
     public partial class Form1 : Form
     {
         bool islock, isduty, ICCevent;
-        int SSID, solution, APPStatus,iReturn;
-        bool AP_FurMark, AP_PRIME95, AP_AIDA64, AP_3dmark06, AP_3dmard11, AP_3dmark, AP_sysmark_2014,AP_cinebench_windows_64_bit;
+        int SSID, solution, APPStatus,gpuInitResult;
+        bool AP_FurMark, AP_PRIME95, AP_AIDA64, AP_3dmark06, AP_3dmark11, AP_3dmark, AP_sysmark_2014,AP_cinebench_windows_64_bit;
         private static EventLog outlog = new EventLog();
         private static EventLog inLog = new EventLog();
         [DllImport("NVGPU_DLL.dll")]
@@ -59,12 +59,12 @@ namespace nbc
             outlog.Log = "OutLog";
             inLog.Source = "PowerBiosServerSource";
             inLog.Log = "PowerBiosServerLog";
-            // Must run before Run/StopSolution: a nonzero iReturn makes every clock and overclock
+            // Must run before Run/StopSolution: a nonzero gpuInitResult makes every clock and overclock
             // call below a no-op, while fan and event-log writes still go out.
-            iReturn = InitGPU_API();
-            if (iReturn != 0)
+            gpuInitResult = InitGPU_API();
+            if (gpuInitResult != 0)
             {
-                outlog.WriteEntry("nbc_InitGPUAPI_Faill=" + iReturn.ToString());
+                outlog.WriteEntry("nbc_InitGPUAPI_Faill=" + gpuInitResult.ToString());
             }
             // Only an exact "STOP" stops; no argument or any other text starts. Stop mode undoes
             // the settings and exits before the form is ever shown.
@@ -152,20 +152,12 @@ namespace nbc
                         if (!islock)
                         {
                             SetLockFreq(1050, 0);
-                            int d1 = 0xd6;
-                            int d2 = 0xcc;
-                            int d3 = 0x00;
-                            int d4 = 0x00;
-                            SetFanDuty(d1, d2, d3, d4);
+                            SetFanDuty(0xd6, 0xcc, 0x00, 0x00);
                         }
                     }
                     else if (AP_3dmark06)
                     {
-                        int d1 = 0xd6;
-                        int d2 = 0xcc;
-                        int d3 = 0x00;
-                        int d4 = 0x00;
-                        SetFanDuty(d1, d2, d3, d4);
+                        SetFanDuty(0xd6, 0xcc, 0x00, 0x00);
                         // The duty is forced without a lock, so isduty marks it for the return
                         // to fan auto.
                         isduty = true;
@@ -196,7 +188,7 @@ namespace nbc
                 case 4:
                     // Solution 4 only reports which benchmarks are running, every 5 s through
                     // timer2, and never changes clocks or fans.
-                    SetAPPStatus1();
+                    SetBenchmarkStatus();
                     timer2.Start();
                     break;
                 default:
@@ -230,7 +222,7 @@ namespace nbc
         private void SetGPUOC_On(bool ON)
         {
             // GPU API calls are skipped when init failed.
-            if (iReturn != 0)
+            if (gpuInitResult != 0)
             {
                 return;
             }
@@ -250,7 +242,7 @@ namespace nbc
         }
         private void SetLockFreq(int CORE, int VRAM)
         {
-            if (iReturn != 0)
+            if (gpuInitResult != 0)
             {
                 return;
             }
@@ -390,7 +382,7 @@ namespace nbc
             inLog.WriteEntry("w_arg121^" + appPro.ToString());
 
         }
-        private void SetAPPStatus1()
+        private void SetBenchmarkStatus()
         {
             int appPro = 0;
             // Bits: 0 3dmark11, 1 3dmark, 2 cinebench, 3 sysmark. The shifts set the order, not
@@ -404,11 +396,11 @@ namespace nbc
             inLog.WriteEntry("w_arg121^" + appPro.ToString());
             if ((appPro & 0x01) == 1)
             {
-                AP_3dmard11 = true;
+                AP_3dmark11 = true;
             }
             else
             {
-                AP_3dmard11 = false;
+                AP_3dmark11 = false;
             }
             if (((appPro >> 1) & 0x01) == 1)
             {
@@ -511,7 +503,7 @@ namespace nbc
         /// </summary>
         private void timer2_Tick(object sender, EventArgs e)
         {
-            SetAPPStatus1();
+            SetBenchmarkStatus();
         }
     }
 }
