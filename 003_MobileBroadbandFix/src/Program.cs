@@ -49,7 +49,7 @@ namespace MobileBroadbandFix
 
         /// <summary>
         /// The values are the numbers SetupAPI expects in StateChange. The Set methods take a raw
-        /// UInt32, so callers pass 2 to disable and 1 to enable.
+        /// UInt32, so callers cast them.
         /// </summary>
         internal enum StateChangeAction
         {
@@ -143,11 +143,11 @@ namespace MobileBroadbandFix
                 // only against DeviceFailed.
                 if (vs.Major == 10)
                 {
-                    var myTask = new BtCtrl();
-                    btstatus = myTask.GetBtDevice();
+                    var btCtrl = new BtCtrl();
+                    btstatus = btCtrl.GetBtDevice();
                     if (btstatus == DeviceFailed)
                     {
-                        myTask.BtOn();
+                        btCtrl.BtOn();
                         log.WriteEntry("MobileBroadbandFix-BT:Enable");
                     }
                 }
@@ -155,11 +155,11 @@ namespace MobileBroadbandFix
                 int gpsstatus = Get_u_blox_gpsDevice();
                 // A GPS receiver that is running (3) or absent (99) is left alone. Any other
                 // status gets a disable, a three-second wait, then an enable.
-                if (gpsstatus != 99 && gpsstatus != 3)
+                if (gpsstatus != 99 && gpsstatus != DeviceRunning)
                 {
-                    Set_u_blox_Dev(2);
+                    Set_u_blox_Dev((UInt32)StateChangeAction.Disable);
                     System.Threading.Thread.Sleep(3000);
-                    Set_u_blox_Dev(1);
+                    Set_u_blox_Dev((UInt32)StateChangeAction.Enable);
                 }
 
                 int devstatus = GetMobileBroadbandDevice();
@@ -167,17 +167,17 @@ namespace MobileBroadbandFix
                 // The status is logged before the early return, so every run leaves one entry for
                 // the modem, even when nothing is changed.
                 log.WriteEntry("MobileBroadbandFix-3G:" + devstatus); 
-                if (devstatus == 99 || devstatus == 3)
+                if (devstatus == 99 || devstatus == DeviceRunning)
                     return;
 
                 // Disable, wait three seconds, then enable. Swapping the order or dropping the
                 // wait would not give the device a full stop and restart.
-                SetDev(2);
+                SetDev((UInt32)StateChangeAction.Disable);
                 log.WriteEntry("MobileBroadbandFix-3G:Disable");
 
                 System.Threading.Thread.Sleep(3000);
 
-                SetDev(1);
+                SetDev((UInt32)StateChangeAction.Enable);
                 log.WriteEntry("MobileBroadbandFix-3G:Enable");
 
             }
@@ -348,7 +348,7 @@ namespace MobileBroadbandFix
         {
             Guid guidNULL = Guid.Empty;
             IntPtr info = IntPtr.Zero;
-            int ststus = DeviceFailed;
+            int status = DeviceFailed;
 
             try
             {
@@ -363,7 +363,7 @@ namespace MobileBroadbandFix
 
                     if (Marshal.GetLastWin32Error() == ERROR_NO_MORE_ITEMS)
                     {
-                        ststus = 99;
+                        status = 99;
                         break;
                     }
 
@@ -386,29 +386,29 @@ namespace MobileBroadbandFix
                                 // also has DN_HAS_PROBLEM set, a private problem counts as a
                                 // problem, and a device that is neither started nor flagged is
                                 // reported as stopping.
-                                if (((pulStatus & DN_HAS_PROBLEM) == 0x00000400) && (pulProblemNumber == CM_PROB_DISABLED))
+                                if (((pulStatus & DN_HAS_PROBLEM) == DN_HAS_PROBLEM) && (pulProblemNumber == CM_PROB_DISABLED))
                                 {
-                                    ststus = DeviceDisabled;
+                                    status = DeviceDisabled;
                                     break;
                                 }
-                                else if (((pulStatus & DN_HAS_PROBLEM) == 0x00000400))  // Driver has problem
+                                else if (((pulStatus & DN_HAS_PROBLEM) == DN_HAS_PROBLEM))  // Driver has problem
                                 {
-                                    ststus = DeviceProblem;
+                                    status = DeviceProblem;
                                     break;
                                 }
-                                else if ((pulStatus & DN_PRIVATE_PROBLEM) == 0x00008000)
+                                else if ((pulStatus & DN_PRIVATE_PROBLEM) == DN_PRIVATE_PROBLEM)
                                 {
-                                    ststus = DeviceProblem;
+                                    status = DeviceProblem;
                                     break; 
                                 }
-                                else if ((pulStatus & DN_STARTED) == 0x00000008)
+                                else if ((pulStatus & DN_STARTED) == DN_STARTED)
                                 {
-                                    ststus = DeviceRunning;
+                                    status = DeviceRunning;
                                     break;
                                 }
                                 else
                                 {
-                                    ststus = DeviceStopping;
+                                    status = DeviceStopping;
                                     break;
                                    
                                 }
@@ -428,7 +428,7 @@ namespace MobileBroadbandFix
                 }
             }
 
-            return ststus;
+            return status;
         }
 
         /// <summary>
@@ -499,7 +499,7 @@ namespace MobileBroadbandFix
         {
             Guid guidNULL = Guid.Empty;
             IntPtr info = IntPtr.Zero;
-            int ststus = DeviceFailed;
+            int status = DeviceFailed;
 
             try
             {
@@ -514,7 +514,7 @@ namespace MobileBroadbandFix
 
                     if (Marshal.GetLastWin32Error() == ERROR_NO_MORE_ITEMS)
                     {
-                        ststus = 99;
+                        status = 99;
                         break;
                     }
 
@@ -529,29 +529,29 @@ namespace MobileBroadbandFix
                             int mret = CM_Get_DevNode_Status(ref pulStatus, ref pulProblemNumber, devinfo.devInst, 0);
                             if (mret == CR_SUCCESS)
                             {
-                                if (((pulStatus & DN_HAS_PROBLEM) == 0x00000400) && (pulProblemNumber == CM_PROB_DISABLED))
+                                if (((pulStatus & DN_HAS_PROBLEM) == DN_HAS_PROBLEM) && (pulProblemNumber == CM_PROB_DISABLED))
                                 {
-                                    ststus = DeviceDisabled;
+                                    status = DeviceDisabled;
                                     break;
                                 }
-                                else if (((pulStatus & DN_HAS_PROBLEM) == 0x00000400))  // Driver has problem
+                                else if (((pulStatus & DN_HAS_PROBLEM) == DN_HAS_PROBLEM))  // Driver has problem
                                 {
-                                    ststus = DeviceProblem;
+                                    status = DeviceProblem;
                                     break;
                                 }
-                                else if ((pulStatus & DN_PRIVATE_PROBLEM) == 0x00008000)
+                                else if ((pulStatus & DN_PRIVATE_PROBLEM) == DN_PRIVATE_PROBLEM)
                                 {
-                                    ststus = DeviceProblem;
+                                    status = DeviceProblem;
                                     break;
                                 }
-                                else if ((pulStatus & DN_STARTED) == 0x00000008)
+                                else if ((pulStatus & DN_STARTED) == DN_STARTED)
                                 {
-                                    ststus = DeviceRunning;
+                                    status = DeviceRunning;
                                     break;
                                 }
                                 else
                                 {
-                                    ststus = DeviceStopping;
+                                    status = DeviceStopping;
                                     break;
 
                                 }
@@ -571,7 +571,7 @@ namespace MobileBroadbandFix
                 }
             }
 
-            return ststus;
+            return status;
         }
 
         /// <summary>
@@ -644,11 +644,11 @@ namespace MobileBroadbandFix
         /// Returns the status of the first USB-class device whose hardware ID holds "USB", "8087"
         /// and "8000", or 99 when none matches.
         /// </summary>
-        private static int Get_P65_USB()
+        private static int Get_P65_USB_8000()
         {
             Guid guidNULL = Guid.Empty;
             IntPtr info = IntPtr.Zero;
-            int ststus = DeviceFailed;
+            int status = DeviceFailed;
             try
             {
                 info = SetupDiGetClassDevsW(ref guidNULL, null, IntPtr.Zero, DIGCF_ALLCLASSES);
@@ -662,7 +662,7 @@ namespace MobileBroadbandFix
 
                     if (Marshal.GetLastWin32Error() == ERROR_NO_MORE_ITEMS)
                     {
-                        ststus = 99;
+                        status = 99;
                         break;
                     }
 
@@ -677,29 +677,29 @@ namespace MobileBroadbandFix
                             int mret = CM_Get_DevNode_Status(ref pulStatus, ref pulProblemNumber, devinfo.devInst, 0);
                             if (mret == CR_SUCCESS)
                             {
-                                if (((pulStatus & DN_HAS_PROBLEM) == 0x00000400) && (pulProblemNumber == CM_PROB_DISABLED))
+                                if (((pulStatus & DN_HAS_PROBLEM) == DN_HAS_PROBLEM) && (pulProblemNumber == CM_PROB_DISABLED))
                                 {
-                                    ststus = DeviceDisabled;
+                                    status = DeviceDisabled;
                                     break;
                                 }
-                                else if (((pulStatus & DN_HAS_PROBLEM) == 0x00000400))  // Driver has problem
+                                else if (((pulStatus & DN_HAS_PROBLEM) == DN_HAS_PROBLEM))  // Driver has problem
                                 {
-                                    ststus = DeviceProblem;
+                                    status = DeviceProblem;
                                     break;
                                 }
-                                else if ((pulStatus & DN_PRIVATE_PROBLEM) == 0x00008000)
+                                else if ((pulStatus & DN_PRIVATE_PROBLEM) == DN_PRIVATE_PROBLEM)
                                 {
-                                    ststus = DeviceProblem;
+                                    status = DeviceProblem;
                                     break;
                                 }
-                                else if ((pulStatus & DN_STARTED) == 0x00000008)
+                                else if ((pulStatus & DN_STARTED) == DN_STARTED)
                                 {
-                                    ststus = DeviceRunning;
+                                    status = DeviceRunning;
                                     break;
                                 }
                                 else
                                 {
-                                    ststus = DeviceStopping;
+                                    status = DeviceStopping;
                                     break;
 
                                 }
@@ -719,18 +719,18 @@ namespace MobileBroadbandFix
                 }
             }
 
-            return ststus;
+            return status;
         }
 
 
         /// <summary>
-        /// Same as Get_P65_USB, but matches "8008" in place of "8000".
+        /// Same as Get_P65_USB_8000, but matches "8008" in place of "8000".
         /// </summary>
-        private static int Get_P65_USB1()
+        private static int Get_P65_USB_8008()
         {
             Guid guidNULL = Guid.Empty;
             IntPtr info = IntPtr.Zero;
-            int ststus = DeviceFailed;
+            int status = DeviceFailed;
             try
             {
                 info = SetupDiGetClassDevsW(ref guidNULL, null, IntPtr.Zero, DIGCF_ALLCLASSES);
@@ -744,7 +744,7 @@ namespace MobileBroadbandFix
 
                     if (Marshal.GetLastWin32Error() == ERROR_NO_MORE_ITEMS)
                     {
-                        ststus = 99;
+                        status = 99;
                         break;
                     }
 
@@ -759,29 +759,29 @@ namespace MobileBroadbandFix
                             int mret = CM_Get_DevNode_Status(ref pulStatus, ref pulProblemNumber, devinfo.devInst, 0);
                             if (mret == CR_SUCCESS)
                             {
-                                if (((pulStatus & DN_HAS_PROBLEM) == 0x00000400) && (pulProblemNumber == CM_PROB_DISABLED))
+                                if (((pulStatus & DN_HAS_PROBLEM) == DN_HAS_PROBLEM) && (pulProblemNumber == CM_PROB_DISABLED))
                                 {
-                                    ststus = DeviceDisabled;
+                                    status = DeviceDisabled;
                                     break;
                                 }
-                                else if (((pulStatus & DN_HAS_PROBLEM) == 0x00000400))  // Driver has problem
+                                else if (((pulStatus & DN_HAS_PROBLEM) == DN_HAS_PROBLEM))  // Driver has problem
                                 {
-                                    ststus = DeviceProblem;
+                                    status = DeviceProblem;
                                     break;
                                 }
-                                else if ((pulStatus & DN_PRIVATE_PROBLEM) == 0x00008000)
+                                else if ((pulStatus & DN_PRIVATE_PROBLEM) == DN_PRIVATE_PROBLEM)
                                 {
-                                    ststus = DeviceProblem;
+                                    status = DeviceProblem;
                                     break;
                                 }
-                                else if ((pulStatus & DN_STARTED) == 0x00000008)
+                                else if ((pulStatus & DN_STARTED) == DN_STARTED)
                                 {
-                                    ststus = DeviceRunning;
+                                    status = DeviceRunning;
                                     break;
                                 }
                                 else
                                 {
-                                    ststus = DeviceStopping;
+                                    status = DeviceStopping;
                                     break;
 
                                 }
@@ -801,16 +801,16 @@ namespace MobileBroadbandFix
                 }
             }
 
-            return ststus;
+            return status;
         }
 
 
 
 
         /// <summary>
-        /// State change for the device Get_P65_USB checks. It throws when none is found.
+        /// State change for the device Get_P65_USB_8000 checks. It throws when none is found.
         /// </summary>
-        private static void Set_P65_USB(UInt32 action) 
+        private static void Set_P65_USB_8000(UInt32 action) 
         {
             Guid guidNULL = Guid.Empty;
             IntPtr info = IntPtr.Zero;
@@ -873,9 +873,9 @@ namespace MobileBroadbandFix
         }
 
         /// <summary>
-        /// State change for the device Get_P65_USB1 checks. It throws when none is found.
+        /// State change for the device Get_P65_USB_8008 checks. It throws when none is found.
         /// </summary>
-        private static void Set_P65_USB1(UInt32 action)
+        private static void Set_P65_USB_8008(UInt32 action)
         {
             Guid guidNULL = Guid.Empty;
             IntPtr info = IntPtr.Zero;
@@ -946,7 +946,7 @@ namespace MobileBroadbandFix
         {
             Guid guidNULL = Guid.Empty;
             IntPtr info = IntPtr.Zero;
-            int ststus = DeviceFailed;
+            int status = DeviceFailed;
             try
             {
                 info = SetupDiGetClassDevsW(ref guidNULL, null, IntPtr.Zero, DIGCF_ALLCLASSES);
@@ -960,7 +960,7 @@ namespace MobileBroadbandFix
 
                     if (Marshal.GetLastWin32Error() == ERROR_NO_MORE_ITEMS)
                     {
-                        ststus = 99;
+                        status = 99;
                         break;
                     }
 
@@ -975,29 +975,29 @@ namespace MobileBroadbandFix
                             int mret = CM_Get_DevNode_Status(ref pulStatus, ref pulProblemNumber, devinfo.devInst, 0);
                             if (mret == CR_SUCCESS)
                             {
-                                if (((pulStatus & DN_HAS_PROBLEM) == 0x00000400) && (pulProblemNumber == CM_PROB_DISABLED))
+                                if (((pulStatus & DN_HAS_PROBLEM) == DN_HAS_PROBLEM) && (pulProblemNumber == CM_PROB_DISABLED))
                                 {
-                                    ststus = DeviceDisabled;
+                                    status = DeviceDisabled;
                                     break;
                                 }
-                                else if (((pulStatus & DN_HAS_PROBLEM) == 0x00000400))  // Driver has problem
+                                else if (((pulStatus & DN_HAS_PROBLEM) == DN_HAS_PROBLEM))  // Driver has problem
                                 {
-                                    ststus = DeviceProblem;
+                                    status = DeviceProblem;
                                     break;
                                 }
-                                else if ((pulStatus & DN_PRIVATE_PROBLEM) == 0x00008000)
+                                else if ((pulStatus & DN_PRIVATE_PROBLEM) == DN_PRIVATE_PROBLEM)
                                 {
-                                    ststus = DeviceProblem;
+                                    status = DeviceProblem;
                                     break;
                                 }
-                                else if ((pulStatus & DN_STARTED) == 0x00000008)
+                                else if ((pulStatus & DN_STARTED) == DN_STARTED)
                                 {
-                                    ststus = DeviceRunning;
+                                    status = DeviceRunning;
                                     break;
                                 }
                                 else
                                 {
-                                    ststus = DeviceStopping;
+                                    status = DeviceStopping;
                                     break;
 
                                 }
@@ -1017,7 +1017,7 @@ namespace MobileBroadbandFix
                 }
             }
 
-            return ststus;
+            return status;
         }
 
         /// <summary>
