@@ -971,7 +971,7 @@ namespace HkeyTray
                         // The interval covers one tone plus one pause. Type 2, for example, gives
                         // 1000 + 500 = 1500 ms. Start does not fire a tick at once, so the first
                         // tone comes one full interval later.
-                        ESS_Beep.Interval = (int)(Beep_ON_Time + Beep_OFF_Time);
+                        ESS_Beep.Interval = Beep_ON_Time + Beep_OFF_Time;
                         ESS_Beep.Start();
                         break;
                     case "99":
@@ -1047,10 +1047,10 @@ namespace HkeyTray
                 Global.wmi.FileExec("mute_via_pcbeep.exe", "");
                 // The default render endpoint is unmuted after mute_via_pcbeep.exe runs, so the
                 // beep resource stays audible even when the system volume was muted.
-                using (var enumerator1 = new MMDeviceEnumerator())
-                using (var device1 = enumerator1.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia))//get system audio device
+                using (var enumerator = new MMDeviceEnumerator())
+                using (var device = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia))//get system audio device
                 {
-                    device1.AudioEndpointVolume.Mute = false;
+                    device.AudioEndpointVolume.Mute = false;
                 }
             }
             else if (Global.myDevice.PC_Beep_Source == 0)
