@@ -47,7 +47,7 @@ namespace QueKb
         int SupportTpColor = 0;
         string HotkeyRegKey = "HKEY_CURRENT_USER\\Software\\hotkey\\";
         string UserRegKey = "HKEY_CURRENT_USER\\Software\\hotkey\\userdefine";
-        int currtKb = (int)kbtype.nodefine;
+        int currentKb = (int)kbtype.nodefine;
 
         double _dbRawWidth = 0.0;
         double _dbRawHeight = 0.0;
@@ -98,7 +98,7 @@ namespace QueKb
             // 读取语言代码
             string strCulture = CultureInfo.CurrentCulture.Name.ToLower();
 
-            FontFamily FamilyYH = new System.Windows.Media.FontFamily("Calibri");
+            FontFamily labelFont = new System.Windows.Media.FontFamily("Calibri");
             try
             {
 
@@ -166,13 +166,13 @@ namespace QueKb
                     if (strBuilder.ToString() != "null")
                     {
                         text_title.Text = strBuilder.ToString();
-                        text_title.FontFamily = FamilyYH;
+                        text_title.FontFamily = labelFont;
                     }
                     GetPrivateProfileString(strCulture, "title_tp", strKey, strBuilder, iSize, strPath + "\\qkblang.ini");
                     if (strBuilder.ToString() != "null")
                     {
                         text_title_tp.Text = strBuilder.ToString();
-                        text_title_tp.FontFamily = FamilyYH;
+                        text_title_tp.FontFamily = labelFont;
                     }
                 }
 
@@ -183,46 +183,44 @@ namespace QueKb
                     if (strBuilder.ToString() != "null")
                     {
                         lbl_color.Content = strBuilder.ToString();
-                        lbl_color.FontFamily = FamilyYH;
+                        lbl_color.FontFamily = labelFont;
                     }
                 }
 
-                // 4*1 ==白灯键盘
+                // 白灯键盘
                 if (System.IO.File.Exists(strPath + "\\qkblang.ini"))
                 {
                     GetPrivateProfileString(strCulture, "whitekb", strKey, strBuilder, iSize, strPath + "\\qkblang.ini");
                     if (strBuilder.ToString() != "null")
                     {
                         lbl_white.Content = strBuilder.ToString();
-                        lbl_white.FontFamily = FamilyYH;
+                        lbl_white.FontFamily = labelFont;
 
                         check_kb.Content = strBuilder.ToString();
-                        check_kb.FontFamily = FamilyYH;
+                        check_kb.FontFamily = labelFont;
                     }
                 }
 
-                // 4*2 
                 if (System.IO.File.Exists(strPath + "\\qkblang.ini"))
                 {
                     GetPrivateProfileString(strCulture, "standkb", strKey, strBuilder, iSize, strPath + "\\qkblang.ini");
                     if (strBuilder.ToString() != "null")
                     {
                         lbl_normal.Content = strBuilder.ToString();
-                        lbl_normal.FontFamily = FamilyYH;
+                        lbl_normal.FontFamily = labelFont;
                     }
                 }
 
-                // 4*3
                 if (System.IO.File.Exists(strPath + "\\qkblang.ini"))
                 {
                     GetPrivateProfileString(strCulture, "kbtouchpad", strKey, strBuilder, iSize, strPath + "\\qkblang.ini");
                     if (strBuilder.ToString() != "null")
                     {
                         lbl_tp.Content = strBuilder.ToString();
-                        lbl_tp.FontFamily = FamilyYH;
+                        lbl_tp.FontFamily = labelFont;
 
                         check_tp.Content = strBuilder.ToString();
-                        check_tp.FontFamily = FamilyYH;
+                        check_tp.FontFamily = labelFont;
                     }
                 }
                 // 代入*save
@@ -233,7 +231,7 @@ namespace QueKb
                     if (strBuilder.ToString() != "null")
                     {
                         btn_save.Content = strBuilder.ToString();
-                        btn_save.FontFamily = FamilyYH;
+                        btn_save.FontFamily = labelFont;
                     }
                 }
 
@@ -243,7 +241,7 @@ namespace QueKb
                     if (strBuilder.ToString() != "null")
                     {
                         lbl_lightbar.Content = strBuilder.ToString();
-                        lbl_lightbar.FontFamily = FamilyYH;
+                        lbl_lightbar.FontFamily = labelFont;
                     }
                 }
             }
@@ -261,8 +259,8 @@ namespace QueKb
         {
             double sw = SystemParameters.PrimaryScreenWidth;
             double sh = SystemParameters.PrimaryScreenHeight;
-            float fRateWidth = (float)1920 / (float)sw; 
-            float fRateHeight = (float)1080 / (float)sh;  
+            float fRateWidth = 1920 / (float)sw; 
+            float fRateHeight = 1080 / (float)sh;  
 
             //Height,Width是window的高度宽度
             this.Width = _dbRawWidth / fRateWidth;
@@ -335,34 +333,34 @@ namespace QueKb
                 int tempType = Convert.ToInt16(Microsoft.Win32.Registry.GetValue(UserRegKey, "kbtype", "999"));
 
                 // If Support3LedKB is 1, SupportWhiteLedKB is 0 and SupportTpColor is neither 0
-                // nor 1, no branch matches and currtKb stays nodefine.
+                // nor 1, no branch matches and currentKb stays nodefine.
                 if (tempType == (int)kbtype.nodefine)
                 {
                     if (Support3LedKB == 0 && SupportWhiteLedKB == 0)
                     { 
-                        currtKb = (int)kbtype.normal;
+                        currentKb = (int)kbtype.normal;
                     }
                     else if (Support3LedKB == 0 && SupportWhiteLedKB == 1)
                     {
-                        currtKb = (int)kbtype.white;
+                        currentKb = (int)kbtype.white;
                         SetWmi(39, 0x02);
                     }
                     else if (Support3LedKB == 1 && SupportWhiteLedKB == 0 && SupportTpColor == 0)
                     {
                         img_check_blue.Source = img_enable.Source;
-                        currtKb = (int)kbtype.colorNoTp;
+                        currentKb = (int)kbtype.colorNoTp;
                         SetKbColor();
                     }
                     else if (Support3LedKB == 1 && SupportWhiteLedKB == 0 && SupportTpColor == 1)
                     {
                         img_check_blue.Source = img_enable.Source;
                         img_check_tp.Source = img_enable.Source;
-                        currtKb = (int)kbtype.colorWtTp;
+                        currentKb = (int)kbtype.colorWtTp;
                         SetKbColor();
                     }
                     else if (Support3LedKB == 1 && SupportWhiteLedKB == 1)
                     {
-                        currtKb = (int)kbtype.nodefine;
+                        currentKb = (int)kbtype.nodefine;
                         SetKbColor();
                         SetWmi(39, 0x02);
                     }
@@ -371,7 +369,7 @@ namespace QueKb
                 {
                     // A stored value is taken as is, with no range check. Values UpdateUi has no
                     // case for, such as colorAll, leave every option grey.
-                    currtKb = tempType;                    
+                    currentKb = tempType;                    
                 }
 
                 UpdateUi();
@@ -417,7 +415,7 @@ namespace QueKb
             lbl_white.Foreground = Brushes.Gray;
             lbl_lightbar.Foreground = Brushes.Gray;
 
-            switch (currtKb)
+            switch (currentKb)
             {
                 case (int)kbtype.normal:
                     img_check_normal.Source = img_enable.Source;
@@ -458,8 +456,8 @@ namespace QueKb
 
             // The touchpad and light-bar add-ons are shown only for the three colour types.
             // rect_kb_tp is hidden here but never made visible.
-            if (currtKb == (int)kbtype.colorNoTp || currtKb == (int)kbtype.colorWtTp ||
-                            currtKb == (int)kbtype.colorWtLightbar)
+            if (currentKb == (int)kbtype.colorNoTp || currentKb == (int)kbtype.colorWtTp ||
+                            currentKb == (int)kbtype.colorWtLightbar)
             {
                 rect_kb_colortp.Visibility = Visibility.Visible;
                 img_check_tp.Visibility = Visibility.Visible;
@@ -524,19 +522,19 @@ namespace QueKb
 
         private void rect_kb_color_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            currtKb = (int)kbtype.colorNoTp;
+            currentKb = (int)kbtype.colorNoTp;
             UpdateUi();
         }
 
         private void rect_kb_white_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {            
-            currtKb = (int)kbtype.white;
+            currentKb = (int)kbtype.white;
             UpdateUi();
         }
 
         private void rect_kb_normal_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {            
-            currtKb = (int)kbtype.normal;
+            currentKb = (int)kbtype.normal;
             UpdateUi();
         }
 
@@ -546,17 +544,17 @@ namespace QueKb
         /// </summary>
         private void rect_kb_colortp_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (currtKb == (int)kbtype.colorNoTp)
+            if (currentKb == (int)kbtype.colorNoTp)
             {
-                currtKb = (int)kbtype.colorWtTp;                
+                currentKb = (int)kbtype.colorWtTp;                
             }
-            else if (currtKb == (int)kbtype.colorWtTp)
+            else if (currentKb == (int)kbtype.colorWtTp)
             {
-                currtKb = (int)kbtype.colorNoTp;                
+                currentKb = (int)kbtype.colorNoTp;                
             }
-            else if (currtKb == (int)kbtype.colorWtLightbar)
+            else if (currentKb == (int)kbtype.colorWtLightbar)
             {
-                currtKb = (int)kbtype.colorWtTp;
+                currentKb = (int)kbtype.colorWtTp;
             }
 
             UpdateUi();
@@ -583,17 +581,17 @@ namespace QueKb
         /// </summary>
         private void rect_kb_colorlightbar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (currtKb == (int)kbtype.colorNoTp)
+            if (currentKb == (int)kbtype.colorNoTp)
             {
-                currtKb = (int)kbtype.colorWtLightbar;
+                currentKb = (int)kbtype.colorWtLightbar;
             }
-            else if (currtKb == (int)kbtype.colorWtTp)
+            else if (currentKb == (int)kbtype.colorWtTp)
             {
-                currtKb = (int)kbtype.colorWtLightbar;
+                currentKb = (int)kbtype.colorWtLightbar;
             }
-            else if (currtKb == (int)kbtype.colorWtLightbar)
+            else if (currentKb == (int)kbtype.colorWtLightbar)
             {
-                currtKb = (int)kbtype.colorNoTp;
+                currentKb = (int)kbtype.colorNoTp;
             }
             UpdateUi();
         }
@@ -601,10 +599,10 @@ namespace QueKb
         private void LoadUI()
         {
 
-            string AutoStart = "";
+            string supportValue = "";
             // A missing SupportTpColor value checks the touchpad box.
-            AutoStart = Convert.ToString(Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "SupportTpColor", "1"));
-            if (AutoStart == "1")
+            supportValue = Convert.ToString(Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "SupportTpColor", "1"));
+            if (supportValue == "1")
             {
                 check_tp.IsChecked = true;
             }
@@ -676,8 +674,8 @@ namespace QueKb
             
             if (IsWhiteKb)
             {
-                AutoStart = Convert.ToString(Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "SupportWhiteLedKB", "1"));
-                if (AutoStart == "1")
+                supportValue = Convert.ToString(Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "SupportWhiteLedKB", "1"));
+                if (supportValue == "1")
                 {
                     check_kb.IsChecked = true;
                 }
@@ -707,7 +705,7 @@ namespace QueKb
         /// </summary>
         private void Save_Click(object sender, RoutedEventArgs e)
         {
-            Microsoft.Win32.Registry.SetValue(UserRegKey, "kbtype", currtKb.ToString());
+            Microsoft.Win32.Registry.SetValue(UserRegKey, "kbtype", currentKb.ToString());
             outlog.WriteEntry("Arg777^0");
             System.Threading.Thread.Sleep(150);
             Environment.Exit(0);
