@@ -191,14 +191,14 @@ namespace GPUOC_APP
 
         private void FitWindowSize()
         {
-            var ActualWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
-            var ActualHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
+            var screenWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
+            var screenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
             // The rates are 1920 over screen width and 1080 over screen height, and the window is
             // half the design size divided by them. The Viewbox stretches the 1200x1000 canvas to
             // fit. A 1920x1080 screen gives 600x500, and 3840x2160 gives 1200x1000. The Warnings
             // dialogs are scaled by the same rates.
-            rateW = (float)1920 / (float)ActualWidth;
-            rateH = (float)1080 / (float)ActualHeight;
+            rateW = 1920 / (float)screenWidth;
+            rateH = 1080 / (float)screenHeight;
             Width = _dbRawWidth / rateW / 2;
             Height = _dbRawHeight / rateH / 2;
             this.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
@@ -388,7 +388,6 @@ namespace GPUOC_APP
         }
         private void Update_freq_ui_color(int EndAngle)
         {
-            var fill = Arc_freq.Fill;
             // Shifts the angle to 0..254. In the lower half, green stays full and red fades out as
             // the angle rises. In the upper half, red rises while green falls. Examples: 100 gives
             // R 9, G 255, B 174; 200 gives R 73, G 110, B 235.
@@ -400,7 +399,7 @@ namespace GPUOC_APP
                 g = 255;
                 // Below 13 the blue term is negative and the unchecked byte cast wraps it, so 0
                 // gives 230.
-                b = (byte)((EndAngle * 2) - 26); ;
+                b = (byte)((EndAngle * 2) - 26);
             }
             else
             {
@@ -411,12 +410,12 @@ namespace GPUOC_APP
 
             }
 
-            Color weekend_color = new Color();
-            weekend_color.A = (byte)224;
-            weekend_color.R = r;
-            weekend_color.G = g;
-            weekend_color.B = b;
-            Brush newBrush = new SolidColorBrush(weekend_color);
+            Color arc_color = new Color();
+            arc_color.A = 224;
+            arc_color.R = r;
+            arc_color.G = g;
+            arc_color.B = b;
+            Brush newBrush = new SolidColorBrush(arc_color);
             Arc_freq.Fill = newBrush;
             r_old = r;
             g_old = g;
@@ -433,7 +432,6 @@ namespace GPUOC_APP
         }
         private void Update_Memoryfreq_ui_color(int EndAngle)
         {
-            var fill = Arc_freq_Memory.Fill;
             // Same colour ramp as the core gauge, including the blue wrap below 13.
             EndAngle += 127;
             byte r, g, b;
@@ -441,7 +439,7 @@ namespace GPUOC_APP
             {
                 r = (byte)((127 - EndAngle) / 3);
                 g = 255;
-                b = (byte)((EndAngle * 2) - 26); ;
+                b = (byte)((EndAngle * 2) - 26);
             }
             else
             {
@@ -450,12 +448,12 @@ namespace GPUOC_APP
                 b = (byte)(228 + EndAngle / 27);
 
             }
-            Color weekend_color = new Color();
-            weekend_color.A = (byte)224;
-            weekend_color.R = r;
-            weekend_color.G = g;
-            weekend_color.B = b;
-            Brush newBrush = new SolidColorBrush(weekend_color);
+            Color arc_color = new Color();
+            arc_color.A = 224;
+            arc_color.R = r;
+            arc_color.G = g;
+            arc_color.B = b;
+            Brush newBrush = new SolidColorBrush(arc_color);
             Arc_freq_Memory.Fill = newBrush;
             Mr_old = r;
             Mg_old = g;
@@ -473,14 +471,13 @@ namespace GPUOC_APP
         }
         private void Update_Temp_ui_color(int EndAngle)
         {
-            var fill = Arc_freq_Temp.Fill;
             // Only two colours. The switch is at 128 on the shifted scale, an angle of 1, roughly
             // half of GPUTempFull.
             EndAngle += 127;
             byte r, g, b;
             if (EndAngle < 128)
             {
-                r = (byte)71;
+                r = 71;
                 g = 194;
                 b = 240;
             }
@@ -490,12 +487,12 @@ namespace GPUOC_APP
                 g = 0;
                 b = 0;
             }
-            Color weekend_color = new Color();
-            weekend_color.A = (byte)224;
-            weekend_color.R = r;
-            weekend_color.G = g;
-            weekend_color.B = b;
-            Brush newBrush = new SolidColorBrush(weekend_color);
+            Color arc_color = new Color();
+            arc_color.A = 224;
+            arc_color.R = r;
+            arc_color.G = g;
+            arc_color.B = b;
+            Brush newBrush = new SolidColorBrush(arc_color);
             Arc_freq_Temp.Fill = newBrush;
             Tr_old = r;
             Tg_old = g;
@@ -805,7 +802,7 @@ namespace GPUOC_APP
             grid_tip.Visibility = Visibility.Hidden;
         }
 
-        private void Update_ACstatu()
+        private void Update_ACstatus()
         {
             if (SystemParameters.PowerLineStatus == PowerLineStatus.Online)
             {
@@ -827,7 +824,7 @@ namespace GPUOC_APP
                 SL_Increment.Value = 0;
                 SL_Increment.Minimum = 0;
                 grid_inc.IsEnabled = false;
-                Update_ACstatu();
+                Update_ACstatus();
             }
 
 
@@ -851,7 +848,7 @@ namespace GPUOC_APP
                     SL_Increment_M.Value = GPUMOC2_Freq;
                 }
                 grid_inc.IsEnabled = true;
-                Update_ACstatu();
+                Update_ACstatus();
             }
         }
 

@@ -90,7 +90,7 @@ namespace GPUOC_APP
             // as 0x01000002.
             FanSpeed = data;
 
-            data = data | (int)(1 << 24);
+            data = data | (1 << 24);
             SetWmi(121, data);
         }
 
@@ -105,14 +105,13 @@ namespace GPUOC_APP
             if (data != 0)
                 FanSpeed = 3;
             // 0x7 << 25 is 0x0E000000, so data 0x10 is sent as 0x0E000010.
-            data = data | (int)(0x7 << 25);
+            data = data | (0x7 << 25);
             SetWmi(121, data);
         }
 
         public string CurrentMode()
         {
-            string currentMode = (Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "CurrentMode", "") ?? "").ToString();
-            return currentMode;
+            return (Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "CurrentMode", "") ?? "").ToString();
         }
 
         public int FanSpeed_Backup
