@@ -10,7 +10,7 @@ using System.Threading;
 using System.Diagnostics;
 using System.Windows.Media;
 using GameFeet;
-using GameFeet.CustomContruol;
+using GameFeet.CustomControl;
 using System.Windows.Media.Imaging;
 using CPU_DRAM_OC;
 
@@ -414,20 +414,20 @@ namespace GameFeet
                 time++;
             }
 
-            String sMouseDevicePath = Convert.ToString(Registry.GetValue(@"HKEY_CURRENT_USER\Software\ComboKey\", "IsHidMouseExist", "0"));
+            String sMouseValue = Convert.ToString(Registry.GetValue(@"HKEY_CURRENT_USER\Software\ComboKey\", "IsHidMouseExist", "0"));
 
             // A value of "0" means no mouse. bMouseExist is only ever set here, never cleared.
-            if (sMouseDevicePath != "0")
+            if (sMouseValue != "0")
             {
                 bMouseExist = true;
             }
             setkb.IsHidMouseExist = bMouseExist;
 
-            sMouseDevicePath = Convert.ToString(Registry.GetValue(@"HKEY_CURRENT_USER\Software\ComboKey\", "MouseBtnCount", "0"));
+            sMouseValue = Convert.ToString(Registry.GetValue(@"HKEY_CURRENT_USER\Software\ComboKey\", "MouseBtnCount", "0"));
             // A count of "0" leaves the previous count in place.
-            if(sMouseDevicePath != "0")
+            if(sMouseValue != "0")
             {
-                iMouseBtnCount = Convert.ToInt16(sMouseDevicePath);
+                iMouseBtnCount = Convert.ToInt16(sMouseValue);
             }
         }
 
@@ -505,7 +505,6 @@ namespace GameFeet
                 }
                 else
                 {
-                    double row = Canvas.GetRight(lbl_save);
                     Lbl = DataCenter.UiStringTable.UpdateLbl(_ConfigPath, "add");                    
                     if (Lbl != "null")
                     {
@@ -553,7 +552,6 @@ namespace GameFeet
                         lbl_save.FontFamily = _globalFont;
                     }
                     
-                    row = Canvas.GetRight(lbl_save);
                     Lbl = DataCenter.UiStringTable.UpdateLbl(_ConfigPath, "quit");
                     if (Lbl != "null")
                     {
@@ -885,16 +883,16 @@ namespace GameFeet
             return true;
         }
 
-        private void SaveCurrentProfile(ProfileItem SelecedItem, string filename, bool bSaveNotify)
+        private void SaveCurrentProfile(ProfileItem selectedItem, string filename, bool bSaveNotify)
         {
             
 
             // When the list box holds one more item than the data list, the selected item has no
-            // entry yet, so one is appended; SelecedItem is read only in that case.
+            // entry yet, so one is appended; selectedItem is read only in that case.
             if (profile_box.SelectedIndex == _profileInfo.Count)
             {
                 ProfileInfo info = new ProfileInfo();
-                info.ProfileName = SelecedItem.ItemName;
+                info.ProfileName = selectedItem.ItemName;
                 info.ProfileIndex = profile_box.SelectedIndex;
                 iNowIndex = profile_box.SelectedIndex;
                 info.profileData = pageMacro.Save();
@@ -923,7 +921,7 @@ namespace GameFeet
                 _profileInfo[iNowIndex].IsMouseEnable = pageMacro.IsMouseEnable;
             }
 
-            // re-assign evnet id
+            // re-assign event id
             int iAppEventId = 256;
             for (int i = 0; i < _profileInfo.Count; i++)
             {

@@ -142,9 +142,9 @@ namespace GameFeet
                                 }
                                 // The Text element sits between the StartKey and SendKey elements.
                                 // The loader picks each child by its name, not by its position.
-                                XmlElement macroelement1 = myxml.CreateElement("Text");
-                                macroelement1.SetAttribute("TextContent", key.TextContent);
-                                data.AppendChild(macroelement1);
+                                XmlElement textElement = myxml.CreateElement("Text");
+                                textElement.SetAttribute("TextContent", key.TextContent);
+                                data.AppendChild(textElement);
                                 iMacroInfo = 0;
                                 // This works the same way as the StartKey padding above: an empty
                                 // SendKey list gets a zero-code make/break pair in place.

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
-namespace GameFeet.CustomContruol
+namespace GameFeet.CustomControl
 {
     /// <summary>
     /// Renames a profile and picks its icon. It opens with the profile's name and icon; OK hands

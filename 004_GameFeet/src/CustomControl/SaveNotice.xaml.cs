@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 
-namespace GameFeet.CustomContruol
+namespace GameFeet.CustomControl
 {
     /// <summary>
     /// A "saved" notice that closes itself after a second.

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
-namespace GameFeet.CustomContruol
+namespace GameFeet.CustomControl
 {
     /// <summary>
     /// A profile in the list: its icon and name, framed while it is the selected one.
