@@ -37,14 +37,14 @@ namespace CPU_DRAM_OC
 		private void FitWindowSize()
 		{
 
-			double widthRatio = System.Windows.SystemParameters.PrimaryScreenWidth;
-			double heightRadio = System.Windows.SystemParameters.PrimaryScreenHeight;
+			double screenWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
+			double screenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
 			
 			int targetWidth = 3223;
 			int targetHeight = 2006;
 			
-			double dbWidthRatio = (double)targetWidth / widthRatio * (double)1.2;
-			double dbHeightRatio = (double)targetHeight / heightRadio * (double)1.1;
+			double dbWidthRatio = targetWidth / screenWidth * 1.2;
+			double dbHeightRatio = targetHeight / screenHeight * 1.1;
 
 			this.Width = _dbRawWidth / dbWidthRatio;
 			this.Height = _dbRawHeight / dbHeightRatio;

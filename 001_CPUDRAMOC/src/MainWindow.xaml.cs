@@ -53,7 +53,7 @@ namespace CPU_DRAM_OC
         public struct MemoryData
         {
             public ushort version;
-            public ushort Voltage_Uint;
+            public ushort Voltage_Unit;
             public ushort Memory_Current_Voltage;
             public ushort Memory_Default_Voltage;
             public ushort[] Memory_Voltage_Support_Value;            
@@ -143,7 +143,7 @@ namespace CPU_DRAM_OC
         private bool service_running = false;
 
         private int Active_profile;
-        private bool Active_CPUVoltage_OverridMode = false;
+        private bool Active_CPUVoltage_OverrideMode = false;
         private double Active_PL1;
         private double Active_PLTime;
         private double Active_PL2;
@@ -155,8 +155,8 @@ namespace CPU_DRAM_OC
         private double Active_R4;
         private double Active_CR;
         private double Active_CPUoffset;
-        private double Active_CPUoverrid_offset;
-        private double Active_CPUoverrid;
+        private double Active_CPUoverride_offset;
+        private double Active_CPUoverride;
 
         private uint Pl1_Default;
         private uint Pl2_Default;
@@ -209,9 +209,9 @@ namespace CPU_DRAM_OC
             // Runs before init_xtu creates the performance counters.
             SetWMI.FileExec("Lodctr", "/r");//reset Performance counter data
 
-            string tt = Convert.ToString(Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "WMI122", "0"));
+            string wmi122 = Convert.ToString(Registry.GetValue("HKEY_CURRENT_USER\\Software\\hotkey\\", "WMI122", "0"));
             int flag;
-            int.TryParse(tt, out flag);
+            int.TryParse(wmi122, out flag);
             // Bit 23 enables the CPU page and bit 24 the memory page, as in
             // Check_CPUOC_XMP_Support. With neither bit set the window closes. Text that does not
             // parse reads as 0.
@@ -312,13 +312,13 @@ namespace CPU_DRAM_OC
             monitor = new MonitorInfo();
             MonitorControls = monitor.GetAvailableMonitors();
 
-            Upadte_InfoUI();
+            Update_InfoUI();
 
 
         }
 
 
-        private void Upadte_InfoUI()
+        private void Update_InfoUI()
         {
             decimal CorePerformance;
             CorePerformance = 0;
@@ -870,28 +870,28 @@ namespace CPU_DRAM_OC
                 // Default always selects Adaptive and marks the voltage as changed, since both
                 // voltage controls are written together.
                 BTN_CPUAdaptive.IsChecked = true;
-                Active_CPUVoltage_OverridMode = false;
+                Active_CPUVoltage_OverrideMode = false;
                 change_CPUVoltage = true;
                 CPUAdaptive_value.Visibility = Visibility.Visible;
                 CPUoverride_override_value.Visibility = Visibility.Hidden;
-                CPUoverrid_offset_value.Visibility = Visibility.Hidden;
+                CPUoverride_offset_value.Visibility = Visibility.Hidden;
             }
             else if (TuningControls.Exists(x => x.Id == 88))
             {
                 // Control 88 being present is taken to mean Override is active.
                 BTN_CPUOverride.IsChecked = true;
-                Active_CPUVoltage_OverridMode = true;
+                Active_CPUVoltage_OverrideMode = true;
                 CPUAdaptive_value.Visibility = Visibility.Hidden;
                 CPUoverride_override_value.Visibility = Visibility.Visible;
-                CPUoverrid_offset_value.Visibility = Visibility.Visible;
+                CPUoverride_offset_value.Visibility = Visibility.Visible;
             }
             else
             {
                 BTN_CPUAdaptive.IsChecked = true;
-                Active_CPUVoltage_OverridMode = false;
+                Active_CPUVoltage_OverrideMode = false;
                 CPUAdaptive_value.Visibility = Visibility.Visible;
                 CPUoverride_override_value.Visibility = Visibility.Hidden;
-                CPUoverrid_offset_value.Visibility = Visibility.Hidden;
+                CPUoverride_offset_value.Visibility = Visibility.Hidden;
             }
 
             //VID offset
@@ -923,12 +923,12 @@ namespace CPU_DRAM_OC
             SL_CPUAdaptive.Maximum = Convert.ToDouble(max);
             SL_CPUAdaptive.Value = Convert.ToDouble(value);
 
-            SL_CPUoverrid_offset.Minimum = Convert.ToDouble(min);
-            SL_CPUoverrid_offset.Maximum = Convert.ToDouble(max);
-            SL_CPUoverrid_offset.Value = Convert.ToDouble(value);
+            SL_CPUoverride_offset.Minimum = Convert.ToDouble(min);
+            SL_CPUoverride_offset.Maximum = Convert.ToDouble(max);
+            SL_CPUoverride_offset.Value = Convert.ToDouble(value);
 
             Active_CPUoffset = Convert.ToDouble(value);
-            Active_CPUoverrid_offset = Convert.ToDouble(value);
+            Active_CPUoverride_offset = Convert.ToDouble(value);
 
             //CPU override
             if (LoadDefault)
@@ -948,8 +948,8 @@ namespace CPU_DRAM_OC
             SL_CPUoverride_override.SmallChange = SL_CPUoverride_override.TickFrequency;
             SL_CPUoverride_override.Minimum = Convert.ToDouble(SupportedValue[1]);
             SL_CPUoverride_override.Maximum = Convert.ToDouble(max);
-            Active_CPUoverrid = Convert.ToDouble(value);
-            // A zero override shows as 1.25 on the slider while Active_CPUoverrid stays 0, so any
+            Active_CPUoverride = Convert.ToDouble(value);
+            // A zero override shows as 1.25 on the slider while Active_CPUoverride stays 0, so any
             // later move of this slider counts as a change.
             if (value == (decimal)0)
             {
@@ -970,11 +970,10 @@ namespace CPU_DRAM_OC
             try
             {
                 ManagementObject garnelia = new ManagementObject(@"root\WMI", "GARNELIA_GET.InstanceName='ACPI\\PNP0C14\\0_0'", null);
-                ManagementBaseObject inParams2 = garnelia.InvokeMethod("GetXMP", null, null);
-                ManagementBaseObject reEc = (ManagementBaseObject)inParams2.GetPropertyValue("Data");
+                ManagementBaseObject outParams = garnelia.InvokeMethod("GetXMP", null, null);
 
                 byte[] data = new byte[256];
-                data = (byte[])(((ManagementBaseObject)inParams2["Data"]).GetPropertyValue("bytes"));
+                data = (byte[])(((ManagementBaseObject)outParams["Data"]).GetPropertyValue("bytes"));
                 // Bytes are assembled little-endian. Example: data[8..11] = 0x50, 0xC3, 0x00, 0x00
                 // gives 50000, which Update_CPUsetUI divides by 1000 to show 50 on the slider.
                 Pl1_Default = (uint)((data[11] << 24) + (data[10] << 16) + (data[9] << 8) + data[8]);
@@ -990,12 +989,12 @@ namespace CPU_DRAM_OC
         {
             //profile custom
             decimal value;
-            List<decimal> aa = new List<decimal>();
+            List<decimal> supportedValues = new List<decimal>();
 
             if (TuningControls.Exists(x => x.Id == 7))
             {
-                aa = TuningControls.Find(x => x.Id == 7).SupportedValues;
-                box_tCL2.ItemsSource = aa;
+                supportedValues = TuningControls.Find(x => x.Id == 7).SupportedValues;
+                box_tCL2.ItemsSource = supportedValues;
             }
             // Allocated before the WMI read so the four profiles exist even if the read fails.
             myMemoryData.Memory_XMP_Profile = new XMP[4];
@@ -1009,7 +1008,7 @@ namespace CPU_DRAM_OC
                 Active_profile = Convert.ToInt16(st);
                 if (st == "0")
                 {
-                    profile_defult.IsChecked = true;
+                    profile_default.IsChecked = true;
                     // The reference clock and ratio row is shown only for Custom.
                     if (SP_T.Children.Contains(SP_T_reference))
                     {
@@ -1044,9 +1043,9 @@ namespace CPU_DRAM_OC
             //Memory Reference Clock
             if (TuningControls.Exists(x => x.Id == 73))
             {
-                aa = TuningControls.Find(x => x.Id == 73).SupportedValues;
+                supportedValues = TuningControls.Find(x => x.Id == 73).SupportedValues;
                 value = TuningControls.Find(x => x.Id == 73).ActiveValue;
-                box_reference.ItemsSource = aa;
+                box_reference.ItemsSource = supportedValues;
                 box_reference.Text = value.ToString();
             }
 
@@ -1082,14 +1081,13 @@ namespace CPU_DRAM_OC
             try
             {
                 ManagementObject garnelia = new ManagementObject(@"root\WMI", "GARNELIA_GET.InstanceName='ACPI\\PNP0C14\\0_0'", null);
-                ManagementBaseObject inParams2 = garnelia.InvokeMethod("GetXMP", null, null);
-                ManagementBaseObject reEc = (ManagementBaseObject)inParams2.GetPropertyValue("Data");
+                ManagementBaseObject outParams = garnelia.InvokeMethod("GetXMP", null, null);
 
                 byte[] data = new byte[256];
-                data = (byte[])(((ManagementBaseObject)inParams2["Data"]).GetPropertyValue("bytes"));
+                data = (byte[])(((ManagementBaseObject)outParams["Data"]).GetPropertyValue("bytes"));
 
                 myMemoryData.version = (ushort)((data[1] << 8) + data[0]);
-                myMemoryData.Voltage_Uint = (ushort)((data[17] << 8) + data[16]);
+                myMemoryData.Voltage_Unit = (ushort)((data[17] << 8) + data[16]);
                 myMemoryData.Memory_Current_Voltage = (ushort)((data[19] << 8) + data[18]);
                 myMemoryData.Memory_Default_Voltage = (ushort)((data[21] << 8) + data[20]);
                 int j = 0;
@@ -1318,7 +1316,7 @@ namespace CPU_DRAM_OC
         {
             // Icon 3 when ratio 1 is above default or a memory profile other than Default is
             // selected, 2 otherwise.
-            if ((grid_cpu_turbo_max.Visibility == Visibility.Visible) || (profile_defult.IsChecked == false))
+            if ((grid_cpu_turbo_max.Visibility == Visibility.Visible) || (profile_default.IsChecked == false))
             {
                 SetWMI.UpdateCPUOCIcon(3);
             }
@@ -1344,9 +1342,9 @@ namespace CPU_DRAM_OC
                         // FormFactor 12 is SODIMM in the Win32_PhysicalMemory enumeration; other
                         // modules are ignored. Capacity is summed in MB, and Speed keeps the
                         // fastest module.
-                        ulong tt = (ulong)queryObj["Capacity"];
-                        tt = tt / 1024 / 1024;// bytes = 1024 * Mb
-                        Capacity = Capacity + tt;
+                        ulong moduleCapacity = (ulong)queryObj["Capacity"];
+                        moduleCapacity = moduleCapacity / 1024 / 1024;// bytes = 1024 * Mb
+                        Capacity = Capacity + moduleCapacity;
                         MyGarneliaMemory.Manufacturer = (string)queryObj["Manufacturer"];
 
                         int speed_ddr = Convert.ToInt32(queryObj["Speed"].ToString());
@@ -1602,13 +1600,13 @@ namespace CPU_DRAM_OC
         float rateH;
         private void FitWindowSize()
         {
-            double pw = SystemParameters.PrimaryScreenWidth;
-            double ph = SystemParameters.PrimaryScreenHeight;
+            double screenWidth = SystemParameters.PrimaryScreenWidth;
+            double screenHeight = SystemParameters.PrimaryScreenHeight;
             // At 1920×1080 the 1600×1000 design becomes 800×500. At 3840×2160 rateW and rateH are
             // 0.5 and it becomes 1600×1000. The Viewbox stretches the content to whatever size
             // results.
-            rateW = (float)1920 / (float)pw;
-            rateH = (float)1080 / (float)ph;
+            rateW = 1920 / (float)screenWidth;
+            rateH = 1080 / (float)screenHeight;
             Width = _dbRawWidth / rateW /2;
             Height = _dbRawHeight / rateH /2;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -1831,7 +1829,7 @@ namespace CPU_DRAM_OC
         private void Update_freq_ui(int freq)
         {
             angle_old = Arc_freq.EndAngle;
-            // Uses the same scale as Upadte_InfoUI. angle_old starts from wherever the arc is now,
+            // Uses the same scale as Update_InfoUI. angle_old starts from wherever the arc is now,
             // whether or not an animation is under way.
             double freq_oneUnit = Math.Round((double)GPUfreqfull / 254, 1);
             angle_new = (Math.Round(freq / freq_oneUnit, 0) - 127);
@@ -1839,7 +1837,6 @@ namespace CPU_DRAM_OC
         }
         private void Update_freq_ui_color(int EndAngle)
         {
-            Brush c1 = Arc_freq.Fill;
             // The angle is shifted to 0..254. At the midpoint 127 the colour is (0, 255, 228), at
             // 128 it is (1, 254, 232), and at the top end 254 it is (127, 2, 237).
             EndAngle = EndAngle + 127;
@@ -1876,7 +1873,6 @@ namespace CPU_DRAM_OC
         }
         private void Update_Memoryfreq_ui_color(int EndAngle)
         {
-            Brush c1 = Arc_freq_Memory.Fill;
             // Same colour mapping as Update_freq_ui_color.
             EndAngle = EndAngle + 127;
             byte r;
@@ -1912,7 +1908,6 @@ namespace CPU_DRAM_OC
         }
         private void Update_Temp_ui_color(int EndAngle)
         {
-            Brush c1 = Arc_freq_Temp.Fill;
             EndAngle = EndAngle + 127;
             byte r;
             byte g;
@@ -1948,29 +1943,29 @@ namespace CPU_DRAM_OC
         {
             if (check_cpu.IsChecked == true)
             {
-                Warnings win2 = new Warnings();
-                win2.Owner = this;
+                Warnings warn = new Warnings();
+                warn.Owner = this;
                 // Dialogs are scaled by the same rateW and rateH as the main window.
-                win2.Width = win2.Width / (float)rateW / (float)2;
-                win2.Height = win2.Height / rateH / 2;
-                win2.BTN_Cancel.Click += new RoutedEventHandler(BTN_Cancel_Click);
-                win2.BTN_OK.Click += new RoutedEventHandler(BTN_OK_Click);
-                win2.ShowDialog();
+                warn.Width = warn.Width / rateW / 2;
+                warn.Height = warn.Height / rateH / 2;
+                warn.BTN_Cancel.Click += new RoutedEventHandler(BTN_Cancel_Click);
+                warn.BTN_OK.Click += new RoutedEventHandler(BTN_OK_Click);
+                warn.ShowDialog();
             }
             else if (SystemParameters.PowerLineStatus == PowerLineStatus.Online)//psu connect
             {
 
                 // Memory changes end in a forced restart and need mains power, hence the restart
                 // warning.
-                Warnings_Restart win2 = new Warnings_Restart();
-                win2.Owner = this;
+                Warnings_Restart warn = new Warnings_Restart();
+                warn.Owner = this;
                 // Dividing by 1.7 instead of 2 makes this dialog larger than the others at the
                 // same screen size.
-                win2.Width = win2.Width / (float)rateW / 1.7;
-                win2.Height = win2.Height / rateH / 1.7;
-                win2.BTN_Cancel.Click += new RoutedEventHandler(BTN_Cancel_Click);
-                win2.BTN_OK.Click += new RoutedEventHandler(BTN_OK_Click);
-                win2.ShowDialog();
+                warn.Width = warn.Width / rateW / 1.7;
+                warn.Height = warn.Height / rateH / 1.7;
+                warn.BTN_Cancel.Click += new RoutedEventHandler(BTN_Cancel_Click);
+                warn.BTN_OK.Click += new RoutedEventHandler(BTN_OK_Click);
+                warn.ShowDialog();
             }
             else
             {
@@ -2068,7 +2063,7 @@ namespace CPU_DRAM_OC
                 if (BTN_CPUOverride.IsChecked == true)
                 {
                     override_ctrl = Convert.ToDecimal(SL_CPUoverride_override.Value);
-                    offset = Convert.ToDecimal(SL_CPUoverrid_offset.Value);
+                    offset = Convert.ToDecimal(SL_CPUoverride_offset.Value);
                     value = 1;
                 }
                 else
@@ -2096,9 +2091,9 @@ namespace CPU_DRAM_OC
             SL_Init = false;
             Update_CPUsetUI(false);
             SL_Init = true;
-            // Upadte_InfoUI sets the interval and starts Read_timer again.
+            // Update_InfoUI sets the interval and starts Read_timer again.
             Read_timer.Stop();
-            Upadte_InfoUI();
+            Update_InfoUI();
             #endregion
         }
 
@@ -2118,7 +2113,7 @@ namespace CPU_DRAM_OC
             Boolean reboot;
             int profile_mode_enable_custom = 0;
             change_profile = false;
-            if (profile_defult.IsChecked == true)
+            if (profile_default.IsChecked == true)
             {
                 SetTuning.Tune(64, 0, out reboot);
             }
@@ -2203,8 +2198,8 @@ namespace CPU_DRAM_OC
             try
             {
                 int value = 0;
-                ManagementObject garnelia2 = new ManagementObject(@"root\WMI", "GARNELIA_GET.InstanceName='ACPI\\PNP0C14\\0_0'", null);
-                ManagementBaseObject inParamsGarneliaWMI = garnelia2.GetMethodParameters("Package2");
+                ManagementObject garnelia = new ManagementObject(@"root\WMI", "GARNELIA_GET.InstanceName='ACPI\\PNP0C14\\0_0'", null);
+                ManagementBaseObject inParamsGarneliaWMI = garnelia.GetMethodParameters("Package2");
 
                 // Package2 buffer, with every multi-byte value little-endian. PL1 sits at 192..195
                 // and 196 is set to 1. PL2 is at 197..200 and the PL2 enable flag at 201. The time
@@ -2267,7 +2262,7 @@ namespace CPU_DRAM_OC
                     data[214] = Convert.ToByte(value & 255);
                     data[215] = Convert.ToByte((value >> 8) & 255);
 
-                    value = (int)SL_CPUoverrid_offset.Value;
+                    value = (int)SL_CPUoverride_offset.Value;
 
                     // The offset goes out as sign and magnitude, not as two's complement. Example:
                     // -50 gives data[218] = 1, data[216] = 50 and data[217] = 0.
@@ -2279,7 +2274,7 @@ namespace CPU_DRAM_OC
                     }
                     else
                     {
-                        data[218] = 1;//negtive
+                        data[218] = 1;//negative
                         value = value * (-1);
                         data[216] = Convert.ToByte(value & 255);
                         data[217] = Convert.ToByte((value >> 8) & 255);
@@ -2303,7 +2298,7 @@ namespace CPU_DRAM_OC
                     }
                     else
                     {
-                        data[218] = 1;//negtive
+                        data[218] = 1;//negative
                         value = value * (-1);
                         data[216] = Convert.ToByte(value & 255);
                         data[217] = Convert.ToByte((value >> 8) & 255);
@@ -2321,7 +2316,7 @@ namespace CPU_DRAM_OC
                 
 
                 inParamsGarneliaWMI["Bytes"] = data;
-                garnelia2.InvokeMethod("Package2", inParamsGarneliaWMI, null);
+                garnelia.InvokeMethod("Package2", inParamsGarneliaWMI, null);
 
                 
             }
@@ -2333,14 +2328,14 @@ namespace CPU_DRAM_OC
 
         void show_ACWarning()
         {
-            Warnings win2 = new Warnings();
-            win2.Width = win2.Width / (float)rateW / (float)2;
-            win2.Height = win2.Height / rateH / 2;
-            win2.BTN_Cancel.Click += BTN_Cancel_Click;
-            win2.Text_tag.Text = warning_tag;
+            Warnings warn = new Warnings();
+            warn.Width = warn.Width / rateW / 2;
+            warn.Height = warn.Height / rateH / 2;
+            warn.BTN_Cancel.Click += BTN_Cancel_Click;
+            warn.Text_tag.Text = warning_tag;
             // Information only: the OK button is hidden, so nothing is applied.
-            win2.BTN_OK.Visibility = Visibility.Hidden;
-            win2.ShowDialog();
+            warn.BTN_OK.Visibility = Visibility.Hidden;
+            warn.ShowDialog();
         }
 
         void BTN_OK_Click(object sender, RoutedEventArgs e)
@@ -2481,7 +2476,7 @@ namespace CPU_DRAM_OC
             {
 
                 // A voltage change is counted whenever the chosen mode differs from the saved one.
-                if ((!Active_CPUVoltage_OverridMode) && (BTN_CPUAdaptive.IsChecked == true))
+                if ((!Active_CPUVoltage_OverrideMode) && (BTN_CPUAdaptive.IsChecked == true))
                 {
                     change_CPUVoltage = false;
                 }
@@ -2495,7 +2490,7 @@ namespace CPU_DRAM_OC
                 {
                     CPUAdaptive_value.Visibility = Visibility.Visible;
                     CPUoverride_override_value.Visibility = Visibility.Hidden;
-                    CPUoverrid_offset_value.Visibility = Visibility.Hidden;
+                    CPUoverride_offset_value.Visibility = Visibility.Hidden;
                 }
             }
 
@@ -2509,7 +2504,7 @@ namespace CPU_DRAM_OC
         {
             if (SL_Init)
             {
-                if ((Active_CPUVoltage_OverridMode) && (BTN_CPUOverride.IsChecked == true))
+                if ((Active_CPUVoltage_OverrideMode) && (BTN_CPUOverride.IsChecked == true))
                 {
                     change_CPUVoltage = false;
                 }
@@ -2522,7 +2517,7 @@ namespace CPU_DRAM_OC
                 {
                     CPUAdaptive_value.Visibility = Visibility.Hidden;
                     CPUoverride_override_value.Visibility = Visibility.Visible;
-                    CPUoverrid_offset_value.Visibility = Visibility.Visible;
+                    CPUoverride_offset_value.Visibility = Visibility.Visible;
                 }
             }
 
@@ -2553,13 +2548,13 @@ namespace CPU_DRAM_OC
             SL_CPUoverride_override.Focus();
             if (SL_Init)
             {
-                if (Active_CPUoverrid != SL_CPUoverride_override.Value)
+                if (Active_CPUoverride != SL_CPUoverride_override.Value)
                 {
                     change_CPUVoltage = true;
                 }
                 else
                 {
-                    if (Active_CPUoverrid_offset == SL_CPUoverrid_offset.Value)
+                    if (Active_CPUoverride_offset == SL_CPUoverride_offset.Value)
                     {
                         change_CPUVoltage = false;
                     }
@@ -2647,7 +2642,7 @@ namespace CPU_DRAM_OC
             int name_int = 0;
             switch (rd.Name)
             {
-                case "profile_defult":
+                case "profile_default":
                     {
                         if (SP_T.Children.Contains(SP_T_reference))
                         {
@@ -2708,18 +2703,18 @@ namespace CPU_DRAM_OC
             }
         }
 
-        private void SL_CPUoverrid_offset_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        private void SL_CPUoverride_offset_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            SL_CPUoverrid_offset.Focus();
+            SL_CPUoverride_offset.Focus();
             if (SL_Init)
             {
-                if (Active_CPUoverrid_offset != SL_CPUoverrid_offset.Value)
+                if (Active_CPUoverride_offset != SL_CPUoverride_offset.Value)
                 {
                     change_CPUVoltage = true;
                 }
                 else
                 {
-                    if (Active_CPUoverrid == SL_CPUoverride_override.Value)
+                    if (Active_CPUoverride == SL_CPUoverride_override.Value)
                     {
                         change_CPUVoltage = false;
                     }

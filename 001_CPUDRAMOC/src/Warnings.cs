@@ -49,7 +49,7 @@ namespace CPU_DRAM_OC
 		/// not yet filled keep their XAML text.
 		/// </summary>
 		private void LoadMultiLang() {
-			StringBuilder strBuder = new StringBuilder(255);
+			StringBuilder strBuilder = new StringBuilder(255);
 			string sWarningInfo = "null";
 			int nSize = 255;        
 
@@ -103,14 +103,14 @@ namespace CPU_DRAM_OC
 				// A missing key or file leaves the default "null" in the buffer, and text longer
 				// than 255 characters is truncated. The buffer is reused, so each read replaces
 				// the previous one.
-				GetPrivateProfileString(current_language, "Text_CPUtag", sWarningInfo, strBuder, nSize, system_current_path + "\\oclanguage.ini");
-				Text_tag.Text = strBuder.ToString();                
+				GetPrivateProfileString(current_language, "Text_CPUtag", sWarningInfo, strBuilder, nSize, system_current_path + "\\oclanguage.ini");
+				Text_tag.Text = strBuilder.ToString();                
 
-				GetPrivateProfileString(current_language, "BTN_OK", sWarningInfo, strBuder, nSize, system_current_path + "\\oclanguage.ini");
-				BTN_OK.Content = strBuder.ToString();   
+				GetPrivateProfileString(current_language, "BTN_OK", sWarningInfo, strBuilder, nSize, system_current_path + "\\oclanguage.ini");
+				BTN_OK.Content = strBuilder.ToString();   
 				
-				GetPrivateProfileString(current_language, "BTN_Cancel", sWarningInfo, strBuder, nSize, system_current_path + "\\oclanguage.ini"); 
-				BTN_Cancel.Content = strBuder.ToString();				
+				GetPrivateProfileString(current_language, "BTN_Cancel", sWarningInfo, strBuilder, nSize, system_current_path + "\\oclanguage.ini"); 
+				BTN_Cancel.Content = strBuilder.ToString();				
 				
 			}   
 			catch {

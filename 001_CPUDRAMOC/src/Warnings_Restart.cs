@@ -49,7 +49,7 @@ namespace CPU_DRAM_OC
 		/// not yet filled keep their XAML text.
 		/// </summary>
 		private void LoadMultiLang() {
-			StringBuilder strBuder = new StringBuilder(255);
+			StringBuilder strBuilder = new StringBuilder(255);
 			string sWarningInfo = "null";
 			int nSize = 255;        
 
@@ -103,14 +103,14 @@ namespace CPU_DRAM_OC
 				// If the key or file is missing, the API copies the default, so the control shows
 				// "null". Values over 255 characters are cut. The same buffer is overwritten by
 				// each call.
-				GetPrivateProfileString(current_language, "Reboot_Msg", sWarningInfo, strBuder, nSize, system_current_path + "\\mtlanguage.ini");
-				Text_tag.Text = strBuder.ToString();                
+				GetPrivateProfileString(current_language, "Reboot_Msg", sWarningInfo, strBuilder, nSize, system_current_path + "\\mtlanguage.ini");
+				Text_tag.Text = strBuilder.ToString();                
 
-				GetPrivateProfileString(current_language, "_signoutTag1", sWarningInfo, strBuder, nSize, system_current_path + "\\mtlanguage.ini");
-				Text_tag_1.Text = strBuder.ToString();      
+				GetPrivateProfileString(current_language, "_signoutTag1", sWarningInfo, strBuilder, nSize, system_current_path + "\\mtlanguage.ini");
+				Text_tag_1.Text = strBuilder.ToString();      
 				
-				GetPrivateProfileString(current_language, "RestartNow", sWarningInfo, strBuder, nSize, system_current_path + "\\mtlanguage.ini");
-				BTN_OK.Content = strBuder.ToString();
+				GetPrivateProfileString(current_language, "RestartNow", sWarningInfo, strBuilder, nSize, system_current_path + "\\mtlanguage.ini");
+				BTN_OK.Content = strBuilder.ToString();
 				
 				// combokeys.ini uses the section "en" rather than "en-US", so the name is
 				// shortened just before the last lookup.
@@ -118,8 +118,8 @@ namespace CPU_DRAM_OC
 					current_language = "en";			
 				} 
 				
-				GetPrivateProfileString(current_language, "cancel", sWarningInfo, strBuder, nSize, system_current_path + "\\combokeys.ini"); 
-				BTN_Cancel.Content = strBuder.ToString();				
+				GetPrivateProfileString(current_language, "cancel", sWarningInfo, strBuilder, nSize, system_current_path + "\\combokeys.ini"); 
+				BTN_Cancel.Content = strBuilder.ToString();				
 				
 			}   
 			catch {
